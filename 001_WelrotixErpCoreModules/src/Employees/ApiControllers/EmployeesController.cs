@@ -1,0 +1,40 @@
+using Welrotix.Erp.Core.Modules.Employees.Constants;
+using Welrotix.Erp.Core.Modules.Employees.Entities;
+using Welrotix.Erp.Core.Modules.Employees.Services;
+using Welrotix.Erp.Core.Utilities;
+using Welrotix.Erp.Foundation.Exceptions;
+using Welrotix.Foundation.Security.Principal;
+using System.Web.Http;
+using Welrotix.Erp.Foundation.Data;
+using System.Data.Common;
+
+namespace Welrotix.Erp.Core.Modules.Employees.ApiControllers
+{
+    /// <summary>
+    /// Standard CRUD endpoints for employees, guarded by the Employees rights in the order view,
+    /// new, edit, delete.
+    /// </summary>
+    public class EmployeesController : CrudApiController<Employee>
+    {
+        public EmployeesController()
+            : base(UserRights.View.ToClaim(), UserRights.New.ToClaim(), UserRights.Edit.ToClaim(), UserRights.Delete.ToClaim())
+        {
+        }
+    }
+
+    /// <summary>
+    /// Any authenticated user may reach this controller, since no specific right is required.
+    /// </summary>
+    [System.Web.Http.Authorize]
+    public class EmployeesMobileAccessController : ApiController
+    {
+        readonly EmployeeService employeesService;
+
+        public EmployeesMobileAccessController()
+        {
+            // The service is built from Request during construction, so its connection depends on
+            // what Request holds at that point.
+            employeesService = new EmployeeService(Request);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
+{
+    using System;
+    using System.Linq;
+    using System.Security.Claims;
+    using Microsoft.Owin;
+    using Microsoft.Owin.Security.OAuth;
+
+    public class JwtAuthenticationContext : BaseValidatingContext<JwtAuthenticationOptions>
+    {
+        public JwtAuthenticationContext(IOwinContext context, JwtAuthenticationOptions options, ClaimsIdentity identity)
+            : base(context, options)
+        {
+            if (context.Request.Headers.ContainsKey("x-databaseid"))
+            {
+                var value = context.Request.Headers.GetValues("x-databaseid").FirstOrDefault();
+                var databaseId = Convert.ToInt32(value);
+
+                RequestedDatabaseId = databaseId;
+            }
+            else
+            {
+                RequestedDatabaseId = null;
+            }
+
+            Identity = identity;
+        }
+
+        public int? RequestedDatabaseId { get; private set; }
+
+        /// <summary>
+        /// Gets the credentials.
+        /// </summary>
+        public ClaimsIdentity Identity { get; private set; }
+    }
+}
