@@ -1,12 +1,10 @@
 using Welrotix.Erp.Core.Modules.Contacts.Entities;
-using Welrotix.Erp.Core.Modules.Customers.ApiData;
 using Welrotix.Erp.Core.Modules.Customers.Constants;
 using Welrotix.Erp.Core.Modules.Customers.Entities;
 using Welrotix.Erp.Core.Modules.Customers.Services;
 using Welrotix.Erp.Core.Modules.Customers.ValueObjects;
 using Welrotix.Erp.Core.Modules.System.Enums;
 using Welrotix.Erp.Core.Utilities;
-using Welrotix.Erp.Core.Utilities.ApiData;
 using Welrotix.Erp.Foundation.Data;
 using Welrotix.Erp.Foundation.Enums;
 using Welrotix.Erp.Foundation.Extensions;

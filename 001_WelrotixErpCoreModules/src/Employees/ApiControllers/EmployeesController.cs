@@ -3,7 +3,6 @@ using Welrotix.Erp.Core.Modules.Employees.Entities;
 using Welrotix.Erp.Core.Modules.Employees.Services;
 using Welrotix.Erp.Core.Utilities;
 using Welrotix.Erp.Foundation.Exceptions;
-using Welrotix.Foundation.Security.Principal;
 using System.Web.Http;
 using Welrotix.Erp.Foundation.Data;
 using System.Data.Common;
@@ -25,7 +24,7 @@ namespace Welrotix.Erp.Core.Modules.Employees.ApiControllers
     /// <summary>
     /// Any authenticated user may reach this controller, since no specific right is required.
     /// </summary>
-    [System.Web.Http.Authorize]
+    [Authorize]
     public class EmployeesMobileAccessController : ApiController
     {
         readonly EmployeeService employeesService;

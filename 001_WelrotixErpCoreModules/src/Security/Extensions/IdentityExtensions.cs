@@ -5,7 +5,6 @@ using Welrotix.Erp.Core.Utilities;
 using Welrotix.Erp.Foundation.Constants;
 using Welrotix.Erp.Foundation.Entities;
 using Welrotix.Erp.Foundation.Extensions;
-using Welrotix.Erp.Foundation.Services;
 
 namespace Welrotix.Erp.Core.Modules.Security.Extensions {
     public static class IdentityExtensions {

@@ -197,7 +197,7 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers {
                 string country = command.ExecuteScalar().ToString();
                 contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : country;
 
-                using (var context = new Data.CoreDataContext(connection)) {
+                using (var context = new Core.Data.CoreDataContext(connection)) {
                     var existing = context.ContactItems.Find(contactItem.Id);
                     if (existing == null) { return null; }
                     contactItem.InteresstNumber = existing.InteresstNumber;

@@ -1,5 +1,4 @@
 using Welrotix.Erp.Core.Modules.Dashboard;
-using Welrotix.Erp.Core.Modules.Statistics.ValueObjects;
 using Welrotix.Erp.Core.Modules.Supplier.ValueObjects;
 using Welrotix.Erp.Core.Utilities;
 using Welrotix.Erp.Foundation.Data;

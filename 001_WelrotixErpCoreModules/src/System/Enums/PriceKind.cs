@@ -1,4 +1,3 @@
-using Welrotix.Erp.Core.Modules.System.ValueObjects;
 
 namespace Welrotix.Erp.Core.Modules.System.Enums
 {
