@@ -110,6 +110,8 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
             // After rolling back, a new transaction is begun so the service stays usable after a
             // failed write.
             _transaction.Rollback();
+            // The failed write's entries leave the context, or the next SaveChanges repeats them.
+            foreach (var entry in _dataContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList()) entry.State = EntityState.Detached;
             _transaction = _dataContext.Database.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
         }
 
@@ -279,7 +281,7 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
                 var entities = getObjectSet<TEntity>();
                 // All ids are marked Deleted before one commit, so a single unknown id rolls back
                 // the whole batch.
-                await ids.ForEachAsync(id =>
+                ids.ToList().ForEach(id =>
                 {
                     var key = getEntityKey(entities, id);
                     dynamic entity = _objectContext.GetObjectByKey(key);
