@@ -4,11 +4,9 @@ namespace Welrotix.Foundation.Data.Firebird
     {
         /// <summary>
         /// Values are inserted unescaped, so a ';' or '=' inside a password or path would alter the
-        /// key/value pairs. Character set is fixed to ISO8859_1. The application name spares
-        /// FirebirdClient its look-up through System.Web's hosting environment, which under Mono
-        /// replaces the program's own configuration (and with it the EF provider registration).
+        /// key/value pairs. Character set is fixed to ISO8859_1.
         /// </summary>
-        private const string FIREBIRD_CONNECTION_STRING_TEMPLATE = "User={0}; Password={1}; Database={2}; DataSource={3}; Character Set=ISO8859_1; Port={4}; ServerType={5}; Pooling={6}; Application Name=Welrotix;";
+        private const string FIREBIRD_CONNECTION_STRING_TEMPLATE = "User={0}; Password={1}; Database={2}; DataSource={3}; Character Set=ISO8859_1; Port={4}; ServerType={5}; Pooling={6};";
 
         private static void validateFirebirdDbConnectionSettings(FirebirdDbConnectionSettings dbConnectionSettings)
         {

@@ -47,6 +47,12 @@ namespace Welrotix.Erp.Foundation.Constants
         public static readonly int LogLevel = Settings.GetInt("Logger", "Level");
 
         /// <summary>
+        /// The settings program (DMC) that the tray host starts; a relative path lies beside the
+        /// program.
+        /// </summary>
+        public static readonly string MobileConnectorPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Settings.Get(SystemConstants.ConfigSectionName, "MobileConnectorPath"));
+
+        /// <summary>
         /// Called when the relay refuses this version; the host sets what it shows.
         /// </summary>
         public static Action UpdateNotificationAction = () => { };

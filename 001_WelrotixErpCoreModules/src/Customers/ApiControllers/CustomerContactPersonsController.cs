@@ -159,7 +159,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
 
             Init();
 
-            crudService.Delete<CustomerContactPerson>(ids.AsQueryable());
+            crudService.Delete<CustomerContactPerson>(ids.Cast<object>().AsQueryable()).Wait();
 
             return Request.CreateResponse(HttpStatusCode.NoContent);
         }

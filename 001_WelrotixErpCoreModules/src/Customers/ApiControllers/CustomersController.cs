@@ -210,7 +210,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             this.Init();
 
             // Löschen
-            crudService.Delete<Customer>(ids.AsQueryable());
+            crudService.Delete<Customer>(ids.Cast<object>().AsQueryable()).Wait();
 
             // Returncode
             return Request.CreateResponse(HttpStatusCode.NoContent);

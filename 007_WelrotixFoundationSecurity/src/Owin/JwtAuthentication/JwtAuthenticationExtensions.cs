@@ -4,7 +4,7 @@ namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
 
     using Microsoft.Owin.Extensions;
 
-    using Owin;
+    using global::Owin;
 
     /// <summary>
     /// Owin integration extension methods.

@@ -4,7 +4,7 @@ namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
     using Microsoft.Owin.Security;
     using Microsoft.Owin.Security.Infrastructure;
 
-    using Owin;
+    using global::Owin;
 
     /// <summary>
     /// Owin JWT Bearer token authentication middleware.

@@ -1,0 +1,48 @@
+using System;
+using Microsoft.Owin.Hosting;
+using Welrotix.Erp.Foundation.Constants;
+using Welrotix.Erp.ToolCloudServices;
+using Welrotix.Tools.Logger;
+
+namespace Welrotix.Erp.Hosts.Owin
+{
+    /// <summary>
+    /// Starts and stops the services of both hosts: the OWIN web app with the token endpoint and the
+    /// Web API on the configured port of this machine.
+    /// </summary>
+    public static class OwinServiceLoader
+    {
+        private static IDisposable webApp;
+
+        public static void StartServices(Action updateNotification = null)
+        {
+            if (updateNotification != null)
+                RuntimeConstants.UpdateNotificationAction = updateNotification;
+
+            Logger.Init(typeof(OwinServiceLoader), RuntimeConstants.LogFilePath, RuntimeConstants.LogFileName, RuntimeConstants.LogLevel);
+
+            webApp = WebApp.Start("http://+:" + RuntimeConstants.CoreServerPort, Startup.Configuration);
+            Logger.Instance.Info("Web API gestartet auf Port " + RuntimeConstants.CoreServerPort);
+        }
+
+        public static void StopServices()
+        {
+            if (webApp != null)
+            {
+                webApp.Dispose();
+                webApp = null;
+            }
+        }
+
+        public static void StartMobileConnector()
+        {
+            // TODO (tray issue): starts the settings program; only here so that 003 compiles.
+            throw new NotImplementedException();
+        }
+
+        public static bool IsRelayConnected()
+        {
+            return RelayDispatcher.IsConnected;
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Welrotix.Erp.Core.Modules.UserRights.Services;
+using Welrotix.Erp.Foundation.Data;
+using Xunit;
+
+namespace Welrotix.Tests
+{
+    [Collection("Host")]
+    public class LoginTests
+    {
+        private readonly HostFixture host;
+
+        public LoginTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public void LoginGivesEncryptedTokenAndWrongPasswordIsRefused()
+        {
+            var response = host.RequestToken(HostFixture.UserName, HostFixture.Password);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.StartsWith("za.", (string)HostFixture.Json(response)["access_token"]);
+
+            var refused = host.RequestToken(HostFixture.UserName, "falsch");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Equal("invalid_grant", (string)HostFixture.Json(refused)["error"]);
+        }
+
+        [Fact]
+        public void CallWithoutTokenIsUnauthorized()
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, host.Client.GetAsync("api/Customers/List").Result.StatusCode);
+        }
+    }
+
+    [Collection("Host")]
+    public class CustomersTests
+    {
+        private readonly HostFixture host;
+
+        public CustomersTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        internal static object Query(string sql, params object[] values)
+        {
+            using (var connection = DatabaseConnectionsService.GetConnection(HostFixture.DatabaseId, false))
+                return HostFixture.Execute(connection, sql, values);
+        }
+
+        internal static JToken CreateCustomer(HostFixture host, object customer)
+        {
+            var response = host.Send(HttpMethod.Post, "api/Customers/Single", customer);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return HostFixture.Json(response);
+        }
+
+        [Fact]
+        public void CreatedCustomerGetsNextNumberGeneratorIdAndDefaults()
+        {
+            Query("UPDATE OR INSERT INTO SUP_COUNTRIES (CODE, COUNTRY) VALUES (@P0, @P1) MATCHING (CODE)", "F", "Frankreich");
+            int highestNumber = Convert.ToInt32(Query("SELECT COALESCE(MAX(CUSTNO), 0) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = 0"));
+            long generatorBefore = Convert.ToInt64(Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE"));
+
+            var company = CreateCustomer(host, new { CompanyName = "Testfirma GmbH", LastName = "Muster", Country = "frank", VatFree = 5, Discount = 150.5m });
+
+            Assert.Equal(highestNumber + 1, (int)company["Number"]);
+            Assert.InRange((long)company["Id"], generatorBefore + 1, Convert.ToInt64(Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE")));
+            Assert.Equal("F", (string)company["Country"]);
+            Assert.Equal("Testfirma GmbH", (string)company["LastName"]);
+            Assert.Equal(1, (int)company["VatFree"]);
+            Assert.Equal(100m, (decimal)company["Discount"]);
+
+            var person = CreateCustomer(host, new { FirstName = "Erika", LastName = "Muster", Country = "", VatFree = -3, Discount = -1m });
+
+            Assert.Equal("D", (string)person["Country"]);
+            Assert.Equal("Muster", (string)person["LastName"]);
+            Assert.Equal(0, (int)person["VatFree"]);
+            Assert.Equal(0m, (decimal)person["Discount"]);
+        }
+
+        [Fact]
+        public void CustomerIsReadUpdatedAndDeletedSingleAndAsList()
+        {
+            int id = (int)CreateCustomer(host, new { LastName = "Lesbar", City = "Köln" })["Id"];
+            int number = (int)HostFixture.Json(host.Send(HttpMethod.Get, "api/Customers/Single/" + id))["Number"];
+            Assert.Contains(HostFixture.Json(host.Send(HttpMethod.Get, "api/Customers/List")), customer => (int)customer["Id"] == id);
+
+            var updated = HostFixture.Json(host.Send(HttpMethod.Put, "api/Customers/Single", new { Id = id, Number = number + 1000, LastName = "Lesbar", City = "Bonn" }));
+            Assert.Equal(number, (int)updated["Number"]);
+            Assert.Equal("Bonn", (string)updated["City"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/Customers/Single/" + id).StatusCode);
+            Assert.Equal(JTokenType.Null, HostFixture.Json(host.Send(HttpMethod.Get, "api/Customers/Single/" + id)).Type);
+
+            var ids = new[] { (int)CreateCustomer(host, new { LastName = "Liste 1" })["Id"], (int)CreateCustomer(host, new { LastName = "Liste 2" })["Id"] };
+            Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/Customers/List", ids).StatusCode);
+            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_CUSTOMERS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
+        }
+
+        [Fact]
+        public void CreateWithoutTheNewRightIsForbidden()
+        {
+            var newRight = Erp.Core.Modules.Customers.Constants.UserRights.New;
+            HostFixture.SeedEmployee("hosttest-ohne-neu", "Geheim-2", 9002,
+                new UserRightsService().Get(0, HostFixture.DatabaseId, false).Select(right => right.Id).Where(id => id != newRight.Id));
+
+            var response = host.Send(HttpMethod.Post, "api/Customers/Single", new { LastName = "Verboten" }, host.Login("hosttest-ohne-neu", "Geheim-2"));
+
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
+    }
+
+    [Collection("Host")]
+    public class CustomerContactPersonsTests
+    {
+        private readonly HostFixture host;
+
+        public CustomerContactPersonsTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        private JToken createContactPerson(int customerId, string lastName)
+        {
+            var response = host.Send(HttpMethod.Post, "api/CustomerContactPersons/Single", new { ContactId = customerId, FirstName = "Max", LastName = lastName });
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return HostFixture.Json(response);
+        }
+
+        [Fact]
+        public void ContactPersonIsCreatedOnlyForACustomer()
+        {
+            int customerId = (int)CustomersTests.CreateCustomer(host, new { LastName = "Mit Ansprechpartner" })["Id"];
+
+            var contactPerson = createContactPerson(customerId, "Ansprech");
+            Assert.Equal(customerId, (int)contactPerson["ContactId"]);
+            Assert.Equal("Ansprech", (string)contactPerson["LastName"]);
+
+            int noCustomerId = 1 + Convert.ToInt32(CustomersTests.Query("SELECT COALESCE(MAX(ID), 0) FROM BAS_CUSTOMERS"));
+            var refused = host.Send(HttpMethod.Post, "api/CustomerContactPersons/Single", new { ContactId = noCustomerId, LastName = "Niemand" });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        }
+
+        [Fact]
+        public void ContactPersonIsUpdatedUnderItsCustomerAndDeletedSingleAndAsList()
+        {
+            int customerId = (int)CustomersTests.CreateCustomer(host, new { LastName = "Kunde A" })["Id"];
+            int otherCustomerId = (int)CustomersTests.CreateCustomer(host, new { LastName = "Kunde B" })["Id"];
+            int id = (int)createContactPerson(customerId, "Vorher")["Id"];
+
+            var updated = HostFixture.Json(host.Send(HttpMethod.Put, "api/CustomerContactPersons/Single", new { Id = id, ContactId = otherCustomerId, LastName = "Nachher" }));
+            Assert.Equal(customerId, (int)updated["ContactId"]);
+            Assert.Equal("Nachher", (string)updated["LastName"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/CustomerContactPersons/Single/" + id).StatusCode);
+            var ids = new[] { (int)createContactPerson(customerId, "Liste 1")["Id"], (int)createContactPerson(customerId, "Liste 2")["Id"] };
+            Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/CustomerContactPersons/List", ids).StatusCode);
+            Assert.Equal(0, Convert.ToInt32(CustomersTests.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE ID IN (@P0, @P1, @P2)", id, ids[0], ids[1])));
+        }
+    }
+}
