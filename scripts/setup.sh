@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, Firebird 3, the German locale), starts Firebird and creates the
+# Installs what is missing (Mono, Firebird 3, Xvfb, curl, the German locale), starts Firebird and creates the
 # project's database from db/. Run as root; safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -8,6 +8,8 @@ packages=()
 command -v mono >/dev/null || packages+=(mono-complete)
 command -v isql-fb >/dev/null || packages+=(firebird3.0-server firebird3.0-utils)
 [ -x /usr/sbin/fbguard ] || packages+=(firebird3.0-server)
+command -v Xvfb >/dev/null || packages+=(xvfb)
+command -v curl >/dev/null || packages+=(curl)
 locale -a 2>/dev/null | grep -qi '^de_DE.utf8$' || packages+=(locales)
 if [ ${#packages[@]} -gt 0 ]; then
   apt-get update -q

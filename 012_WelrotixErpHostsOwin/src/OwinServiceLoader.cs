@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Microsoft.Owin.Hosting;
 using Welrotix.Erp.Foundation.Constants;
 using Welrotix.Erp.ToolCloudServices;
@@ -34,10 +35,12 @@ namespace Welrotix.Erp.Hosts.Owin
             }
         }
 
+        /// <summary>
+        /// Starts the settings program (DMC) named by the settings.
+        /// </summary>
         public static void StartMobileConnector()
         {
-            // TODO (tray issue): starts the settings program; only here so that 003 compiles.
-            throw new NotImplementedException();
+            Process.Start(new ProcessStartInfo(RuntimeConstants.MobileConnectorPath) { UseShellExecute = false });
         }
 
         public static bool IsRelayConnected()
