@@ -4,6 +4,10 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Dispatcher;
+using System.Web.Http.Filters;
+using System.Net;
+using System.Net.Http;
+using System.Web;
 using Microsoft.Owin;
 using Microsoft.Owin.Security.OAuth;
 using Owin;
@@ -48,6 +52,7 @@ namespace Welrotix.Erp.Hosts.Owin
             var configuration = new HttpConfiguration();
             configuration.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional });
             configuration.Services.Replace(typeof(IAssembliesResolver), new ControllerAssembliesResolver());
+            configuration.Filters.Add(new HttpExceptionFilter());
             app.UseWebApi(configuration);
         }
 
@@ -84,6 +89,20 @@ namespace Welrotix.Erp.Hosts.Owin
         private static bool isToolCloudAccess(IOwinRequest request)
         {
             return request.Headers.Get("x-toolCloudAccess") == "1";
+        }
+
+        /// <summary>
+        /// MultiTypeCrudService refuses a missing right with System.Web's HttpException(403); Web API
+        /// answers with its status code.
+        /// </summary>
+        private class HttpExceptionFilter : ExceptionFilterAttribute
+        {
+            public override void OnException(HttpActionExecutedContext context)
+            {
+                var httpException = context.Exception as HttpException;
+                if (httpException != null)
+                    context.Response = context.Request.CreateResponse((HttpStatusCode)httpException.GetHttpCode());
+            }
         }
 
         /// <summary>

@@ -61,8 +61,9 @@ namespace Welrotix.Erp.Core.Modules.Products.Services
                 " and (positions.ARTID  = @productId)" +
                 " group by LABEL";
 
-            // Both commands run on the same connection at once; each continuation closes its own
-            // reader and command, and the connection is only closed after both have finished.
+            // Both commands run on the same connection, one after the other (a Firebird connection
+            // serves one call at a time); each continuation closes its own reader and command, and
+            // the connection is only closed after both have finished.
             var totalRevenueCommand = connection.CreateCommand();
             totalRevenueCommand.CommandText = totalRevenueSql;
             AddParameter(totalRevenueCommand, "@productId", productId);
@@ -91,6 +92,7 @@ namespace Welrotix.Erp.Core.Modules.Products.Services
                     totalRevenueCommand.Dispose();
                 });
 
+            getTotalRevenue.Wait();
 
             var revenueForMonthsCommand = connection.CreateCommand();
             revenueForMonthsCommand.CommandText = revenueForMonthsSql;

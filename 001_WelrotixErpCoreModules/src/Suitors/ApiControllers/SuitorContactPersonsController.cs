@@ -133,7 +133,7 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers
         public HttpResponseMessage Delete(IEnumerable<int> ids)
         {
             Init();
-            crudService.Delete<SuitorContactPerson>(ids.AsQueryable());
+            crudService.Delete<SuitorContactPerson>(ids.Cast<object>().AsQueryable()).Wait();
             return Request.CreateResponse(HttpStatusCode.NoContent);
         }
 

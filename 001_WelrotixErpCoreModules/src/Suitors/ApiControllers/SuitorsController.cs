@@ -131,7 +131,7 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers {
             }
 
             Init();
-            crudService.Delete<Suitor>(ids.AsQueryable());
+            crudService.Delete<Suitor>(ids.Cast<object>().AsQueryable()).Wait();
             return Request.CreateResponse(HttpStatusCode.NoContent);
         }
 
