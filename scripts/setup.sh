@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, Firebird 3, Xvfb, curl, the German locale), starts Firebird and creates the
+# Installs what is missing (Mono, Firebird 3, Xvfb, curl, Node, the German locale)
+# and the relay stand-in's packages, starts Firebird and creates the
 # project's database from db/. Run as root; safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -10,11 +11,14 @@ command -v isql-fb >/dev/null || packages+=(firebird3.0-server firebird3.0-utils
 [ -x /usr/sbin/fbguard ] || packages+=(firebird3.0-server)
 command -v Xvfb >/dev/null || packages+=(xvfb)
 command -v curl >/dev/null || packages+=(curl)
+command -v node >/dev/null || packages+=(nodejs npm)
 locale -a 2>/dev/null | grep -qi '^de_DE.utf8$' || packages+=(locales)
 if [ ${#packages[@]} -gt 0 ]; then
   apt-get update -q
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q "${packages[@]}"
 fi
+# The relay stand-in's packages.
+[ -d stubs/relay/node_modules ] || npm ci --prefix stubs/relay --no-audit --no-fund
 if ! locale -a 2>/dev/null | grep -qi '^de_DE.utf8$'; then
   sed -i 's/^# *de_DE.UTF-8 UTF-8/de_DE.UTF-8 UTF-8/' /etc/locale.gen
   grep -q '^de_DE.UTF-8 UTF-8' /etc/locale.gen || echo 'de_DE.UTF-8 UTF-8' >> /etc/locale.gen

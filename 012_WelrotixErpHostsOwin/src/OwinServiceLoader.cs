@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Microsoft.Owin.Hosting;
 using Welrotix.Erp.Foundation.Constants;
 using Welrotix.Erp.ToolCloudServices;
+using Welrotix.Erp.ToolCloudServices.Services;
 using Welrotix.Tools.Logger;
 
 namespace Welrotix.Erp.Hosts.Owin
@@ -24,12 +25,15 @@ namespace Welrotix.Erp.Hosts.Owin
 
             webApp = WebApp.Start("http://+:" + RuntimeConstants.CoreServerPort, Startup.Configuration);
             Logger.Instance.Info("Web API gestartet auf Port " + RuntimeConstants.CoreServerPort);
+            // Connects to the relay when credentials are stored.
+            new RelayConfigurationService().ConnectToRelay();
         }
 
         public static void StopServices()
         {
             if (webApp != null)
             {
+                RelayDispatcher.Disconnect();
                 webApp.Dispose();
                 webApp = null;
             }

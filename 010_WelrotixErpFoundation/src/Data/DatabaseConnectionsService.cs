@@ -47,11 +47,14 @@ namespace Welrotix.Erp.Foundation.Data
         }
 
         /// <summary>
-        /// An open connection to the database the request names in x-databaseid.
+        /// An open connection to the database the request names in x-databaseid; it is closed with
+        /// the request's resources, since some callers leave it open for a query run later.
         /// </summary>
         public static DbConnection GetConnection(HttpRequestMessage request)
         {
-            return GetConnection(request.DatabaseId(), request.IsAccessingViaToolCloudRelay());
+            var connection = GetConnection(request.DatabaseId(), request.IsAccessingViaToolCloudRelay());
+            request.RegisterForDispose(connection);
+            return connection;
         }
 
         static Dictionary<int, FirebirdDbConnectionSettings> readDatabases()

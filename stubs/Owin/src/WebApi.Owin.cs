@@ -57,6 +57,7 @@ namespace System.Web.Http.Owin
                 Thread.CurrentPrincipal = threadPrincipal;
             }
 
+            using (request)
             using (response)
             {
                 context.Response.StatusCode = (int)response.StatusCode;
@@ -66,6 +67,8 @@ namespace System.Web.Http.Owin
                     context.Response.Headers[header.Key] = header.Value.ToArray();
                 if (response.Content != null)
                     await response.Content.CopyToAsync(context.Response.Body);
+                // What the request registered (controllers, connections) ends once the answer is written.
+                request.DisposeRequestResources();
             }
         }
     }
