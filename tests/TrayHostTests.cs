@@ -7,6 +7,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Welrotix.Erp.Foundation.Constants;
 using Welrotix.Erp.Hosts.WorkstationTray;
+using Welrotix.Erp.ToolCloudServices.Services;
+using Welrotix.Erp.ToolCloudServices.ValueObjects;
 using Xunit;
 
 namespace Welrotix.Tests
@@ -85,6 +87,37 @@ namespace Welrotix.Tests
                         .Select(name => (int?)int.Parse(name)).FirstOrDefault();
                 Assert.NotNull(pid);
                 System.Diagnostics.Process.GetProcessById(pid.Value).Kill();
+            }
+        }
+
+        [Fact]
+        public void IconShowsWhetherTheRelayHoldsTheConnection()
+        {
+            string refreshToken = Guid.NewGuid().ToString("N");
+            var relay = RelayTests.StartRelay(refreshToken);
+            var credentials = new RelayConfigurationService();
+            credentials.SetToolCloudCredentials(new ToolCloudCredentials { CompanyId = "Firma-Tray", RefreshToken = refreshToken });
+            try
+            {
+                using (var startup = new Startup())
+                {
+                    var trayIcon = field<NotifyIcon>(startup, "trayIcon");
+                    Func<string, bool> shows = icon =>
+                    {
+                        for (int i = 0; i < 150 && trayIcon.Icon != field<System.Drawing.Icon>(startup, icon); i++)
+                            Thread.Sleep(100);
+                        return trayIcon.Icon == field<System.Drawing.Icon>(startup, icon);
+                    };
+                    Assert.True(shows("onlineIcon"));
+                    relay.Kill();
+                    Assert.True(shows("offlineIcon"));
+                }
+            }
+            finally
+            {
+                credentials.SetToolCloudCredentials(new ToolCloudCredentials { CompanyId = "", RefreshToken = "" });
+                if (!relay.HasExited)
+                    relay.Kill();
             }
         }
     }
