@@ -5,7 +5,6 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Welrotix.Erp.Core.Modules.Employees.Entities;
 using Welrotix.Erp.Core.Modules.Employees.Services;
-using Welrotix.Erp.Core.Modules.UserRights.Services;
 using Welrotix.Erp.Foundation.Data;
 using Xunit;
 
@@ -22,22 +21,6 @@ namespace Welrotix.Tests
         public CrudJobsTests(HostFixture host)
         {
             this.host = host;
-        }
-
-        internal static object Query(string sql, params object[] values)
-        {
-            using (var connection = DatabaseConnectionsService.GetConnection(HostFixture.DatabaseId, false))
-                return HostFixture.Execute(connection, sql, values);
-        }
-
-        /// <summary>
-        /// The token of an employee whose user group holds every right but these.
-        /// </summary>
-        internal static string LoginWithout(HostFixture host, string login, int userGroup, params int[] rightIds)
-        {
-            HostFixture.SeedEmployee(login, "Geheim-6", userGroup,
-                new UserRightsService().Get(0, HostFixture.DatabaseId, false).Select(right => right.Id).Where(id => !rightIds.Contains(id)));
-            return host.Login(login, "Geheim-6");
         }
 
         private JToken call(HttpMethod method, string path, object body = null)
@@ -94,34 +77,34 @@ namespace Welrotix.Tests
             Assert.Equal(2, ids.Distinct().Count(id => id > 0));
 
             call(HttpMethod.Put, "api/Pricelists/List", ids.Select(id => new { Id = id, Label = "Geändert" }));
-            Assert.Equal(2, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_RATELISTS WHERE LABEL = @P0 AND ID IN (@P1, @P2)", "Geändert", ids[0], ids[1])));
+            Assert.Equal(2, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_RATELISTS WHERE LABEL = @P0 AND ID IN (@P1, @P2)", "Geändert", ids[0], ids[1])));
 
             call(HttpMethod.Delete, "api/Pricelists/List", ids);
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_RATELISTS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_RATELISTS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
         }
 
         [Fact]
         public void MissingRightInTheCrudServiceIsForbidden()
         {
-            string token = LoginWithout(host, "crud-ohne-produkte", 9601, Erp.Core.Modules.Products.Constants.UserRights.View.Id,
+            string token = host.LoginWithout("crud-ohne-produkte", 9601, Erp.Core.Modules.Products.Constants.UserRights.View.Id,
                 Erp.Core.Modules.Products.Constants.UserRights.New.Id);
 
             Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Get, "api/Products/List", null, token).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Post, "api/ProductCategories/Single", new { Label = "Verboten" }, token).StatusCode);
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_ARTICLES_CATEGORIES WHERE CATEGORY = @P0", "Verboten")));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_ARTICLES_CATEGORIES WHERE CATEGORY = @P0", "Verboten")));
         }
 
         [Fact]
         public void SuitorGetsNextInterestNumberAndIsReadUpdatedAndDeleted()
         {
-            int highest = Convert.ToInt32(Query("SELECT COALESCE(MAX(INTERESTEDNO), 0) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = 5"));
+            int highest = Convert.ToInt32(HostFixture.Query("SELECT COALESCE(MAX(INTERESTEDNO), 0) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = 5"));
 
             var suitor = call(HttpMethod.Post, "api/Suitors/Single", new { CompanyName = "Interessent GmbH", City = "Köln" });
             int id = (int)suitor["Id"];
             Assert.Equal(highest + 1, (int)suitor["Number"]);
             Assert.Equal("Interessent GmbH", (string)suitor["DisplayName"]);
             Assert.Equal("D", (string)suitor["Country"]);
-            Assert.Equal(5, Convert.ToInt32(Query("SELECT CONTACTTYPE FROM BAS_CUSTOMERS WHERE ID = @P0", id)));
+            Assert.Equal(5, Convert.ToInt32(HostFixture.Query("SELECT CONTACTTYPE FROM BAS_CUSTOMERS WHERE ID = @P0", id)));
             Assert.Contains(call(HttpMethod.Get, "api/Suitors/List"), item => (int)item["Id"] == id);
 
             var updated = call(HttpMethod.Put, "api/Suitors/Single", new { Id = id, FirstName = "Ida", LastName = "Interessiert" });
@@ -146,12 +129,12 @@ namespace Welrotix.Tests
             Assert.Equal("Nachher", (string)call(HttpMethod.Get, "api/SuitorContactPersons/Single/" + id)["LastName"]);
 
             call(HttpMethod.Delete, "api/SuitorContactPersons/List", new[] { id });
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE ID = @P0", id)));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE ID = @P0", id)));
 
             int customerId = (int)call(HttpMethod.Post, "api/Customers/Single", new { LastName = "Kunde, kein Interessent" })["Id"];
             var refused = host.Send(HttpMethod.Post, "api/SuitorContactPersons/Single", new { ContactId = customerId, LastName = "Falsch" });
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE CUSTID = @P0", customerId)));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE CUSTID = @P0", customerId)));
         }
 
         [Fact]
@@ -168,7 +151,7 @@ namespace Welrotix.Tests
             });
             int id = (int)order["Id"];
             Assert.True(id > 0);
-            Assert.Equal(id, Convert.ToInt32(Query("SELECT ID FROM EXT_ORDERS WHERE ID = @P0 AND PAYCONDITION = @P1", id, "Sofort")));
+            Assert.Equal(id, Convert.ToInt32(HostFixture.Query("SELECT ID FROM EXT_ORDERS WHERE ID = @P0 AND PAYCONDITION = @P1", id, "Sofort")));
 
             var read = call(HttpMethod.Get, "api/ExternalOrders/Single/" + id);
             Assert.Equal(35.7m, (decimal)read["TotalGross"]);
@@ -183,9 +166,9 @@ namespace Welrotix.Tests
             Assert.Equal(5m, (decimal)call(HttpMethod.Get, "api/ExternalOrdersPositions/Single/" + positions[0]["Id"])["Amount"]);
 
             call(HttpMethod.Delete, "api/ExternalOrdersPositions/Single/" + positions[1]["Id"]);
-            Assert.Equal(1, Convert.ToInt32(Query("SELECT COUNT(*) FROM EXT_ORDERS_POSITIONS WHERE DRAFTID = @P0", id)));
+            Assert.Equal(1, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM EXT_ORDERS_POSITIONS WHERE DRAFTID = @P0", id)));
             call(HttpMethod.Delete, "api/ExternalOrders/Single/" + id);
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM EXT_ORDERS_POSITIONS WHERE DRAFTID = @P0", id)));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM EXT_ORDERS_POSITIONS WHERE DRAFTID = @P0", id)));
             Assert.Equal(JTokenType.Null, call(HttpMethod.Get, "api/ExternalOrders/Single/" + id).Type);
         }
 
@@ -193,7 +176,7 @@ namespace Welrotix.Tests
         public void GlobalConfigurationIsReadAndAllOptionsNeedTheCompanySettingsRight()
         {
             foreach (var option in new[] { new object[] { 1, "5.2" }, new object[] { 2, "CHF" }, new object[] { 6, "1" }, new object[] { 8, "19.00" }, new object[] { 60, "True" } })
-                Query("UPDATE OR INSERT INTO SYS_OPTIONS (ID, OPTIONVALUE) VALUES (@P0, @P1) MATCHING (ID)", option);
+                HostFixture.Query("UPDATE OR INSERT INTO SYS_OPTIONS (ID, OPTIONVALUE) VALUES (@P0, @P1) MATCHING (ID)", option);
 
             var configuration = call(HttpMethod.Get, "api/GlobalConfigurations/Get");
             Assert.Equal("5.2", (string)configuration["DatabaseVersion"]);
@@ -204,7 +187,7 @@ namespace Welrotix.Tests
 
             Assert.Contains(call(HttpMethod.Get, "api/GlobalConfigurations/GetAll"), option => (int)option["Id"] == 60 && (string)option["OptionValue"] == "True");
 
-            string token = LoginWithout(host, "crud-ohne-einstellungen", 9602, Erp.Core.Modules.GlobalConfigurations.Constants.UserRights.View.Id);
+            string token = host.LoginWithout("crud-ohne-einstellungen", 9602, Erp.Core.Modules.GlobalConfigurations.Constants.UserRights.View.Id);
             Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Get, "api/GlobalConfigurations/GetAll", null, token).StatusCode);
             Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Get, "api/GlobalConfigurations/Get", null, token).StatusCode);
         }

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using Welrotix.Erp.Core.Modules.UserRights.Services;
-using Welrotix.Erp.Foundation.Data;
 using Xunit;
 
 namespace Welrotix.Tests
@@ -48,12 +46,6 @@ namespace Welrotix.Tests
             this.host = host;
         }
 
-        internal static object Query(string sql, params object[] values)
-        {
-            using (var connection = DatabaseConnectionsService.GetConnection(HostFixture.DatabaseId, false))
-                return HostFixture.Execute(connection, sql, values);
-        }
-
         internal static JToken CreateCustomer(HostFixture host, object customer)
         {
             var response = host.Send(HttpMethod.Post, "api/Customers/Single", customer);
@@ -64,14 +56,14 @@ namespace Welrotix.Tests
         [Fact]
         public void CreatedCustomerGetsNextNumberGeneratorIdAndDefaults()
         {
-            Query("UPDATE OR INSERT INTO SUP_COUNTRIES (CODE, COUNTRY) VALUES (@P0, @P1) MATCHING (CODE)", "F", "Frankreich");
-            int highestNumber = Convert.ToInt32(Query("SELECT COALESCE(MAX(CUSTNO), 0) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = 0"));
-            long generatorBefore = Convert.ToInt64(Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE"));
+            HostFixture.Query("UPDATE OR INSERT INTO SUP_COUNTRIES (CODE, COUNTRY) VALUES (@P0, @P1) MATCHING (CODE)", "F", "Frankreich");
+            int highestNumber = Convert.ToInt32(HostFixture.Query("SELECT COALESCE(MAX(CUSTNO), 0) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = 0"));
+            long generatorBefore = Convert.ToInt64(HostFixture.Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE"));
 
             var company = CreateCustomer(host, new { CompanyName = "Testfirma GmbH", LastName = "Muster", Country = "frank", VatFree = 5, Discount = 150.5m });
 
             Assert.Equal(highestNumber + 1, (int)company["Number"]);
-            Assert.InRange((long)company["Id"], generatorBefore + 1, Convert.ToInt64(Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE")));
+            Assert.InRange((long)company["Id"], generatorBefore + 1, Convert.ToInt64(HostFixture.Query("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 0) FROM RDB$DATABASE")));
             Assert.Equal("F", (string)company["Country"]);
             Assert.Equal("Testfirma GmbH", (string)company["LastName"]);
             Assert.Equal(1, (int)company["VatFree"]);
@@ -101,17 +93,15 @@ namespace Welrotix.Tests
 
             var ids = new[] { (int)CreateCustomer(host, new { LastName = "Liste 1" })["Id"], (int)CreateCustomer(host, new { LastName = "Liste 2" })["Id"] };
             Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/Customers/List", ids).StatusCode);
-            Assert.Equal(0, Convert.ToInt32(Query("SELECT COUNT(*) FROM BAS_CUSTOMERS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
         }
 
         [Fact]
         public void CreateWithoutTheNewRightIsForbidden()
         {
-            var newRight = Erp.Core.Modules.Customers.Constants.UserRights.New;
-            HostFixture.SeedEmployee("hosttest-ohne-neu", "Geheim-2", 9002,
-                new UserRightsService().Get(0, HostFixture.DatabaseId, false).Select(right => right.Id).Where(id => id != newRight.Id));
+            string token = host.LoginWithout("hosttest-ohne-neu", 9002, Erp.Core.Modules.Customers.Constants.UserRights.New.Id);
 
-            var response = host.Send(HttpMethod.Post, "api/Customers/Single", new { LastName = "Verboten" }, host.Login("hosttest-ohne-neu", "Geheim-2"));
+            var response = host.Send(HttpMethod.Post, "api/Customers/Single", new { LastName = "Verboten" }, token);
 
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         }
@@ -143,7 +133,7 @@ namespace Welrotix.Tests
             Assert.Equal(customerId, (int)contactPerson["ContactId"]);
             Assert.Equal("Ansprech", (string)contactPerson["LastName"]);
 
-            int noCustomerId = 1 + Convert.ToInt32(CustomersTests.Query("SELECT COALESCE(MAX(ID), 0) FROM BAS_CUSTOMERS"));
+            int noCustomerId = 1 + Convert.ToInt32(HostFixture.Query("SELECT COALESCE(MAX(ID), 0) FROM BAS_CUSTOMERS"));
             var refused = host.Send(HttpMethod.Post, "api/CustomerContactPersons/Single", new { ContactId = noCustomerId, LastName = "Niemand" });
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
         }
@@ -162,7 +152,7 @@ namespace Welrotix.Tests
             Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/CustomerContactPersons/Single/" + id).StatusCode);
             var ids = new[] { (int)createContactPerson(customerId, "Liste 1")["Id"], (int)createContactPerson(customerId, "Liste 2")["Id"] };
             Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/CustomerContactPersons/List", ids).StatusCode);
-            Assert.Equal(0, Convert.ToInt32(CustomersTests.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE ID IN (@P0, @P1, @P2)", id, ids[0], ids[1])));
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE ID IN (@P0, @P1, @P2)", id, ids[0], ids[1])));
         }
     }
 }

@@ -87,6 +87,25 @@ namespace Welrotix.Tests
         }
 
         /// <summary>
+        /// The token of an employee whose user group holds every right but these.
+        /// </summary>
+        public string LoginWithout(string login, int userGroup, params int[] rightIds)
+        {
+            SeedEmployee(login, Password, userGroup,
+                new UserRightsService().Get(0, DatabaseId, false).Select(right => right.Id).Where(id => !rightIds.Contains(id)));
+            return Login(login, Password);
+        }
+
+        /// <summary>
+        /// Runs the SQL on database 1, see Execute.
+        /// </summary>
+        public static object Query(string sql, params object[] values)
+        {
+            using (var connection = DatabaseConnectionsService.GetConnection(DatabaseId, false))
+                return Execute(connection, sql, values);
+        }
+
+        /// <summary>
         /// Runs the SQL with its values as parameters @P0, @P1, ... and gives the first value read.
         /// </summary>
         public static object Execute(DbConnection connection, string sql, params object[] values)

@@ -32,7 +32,7 @@ namespace Welrotix.Tests
             this.host = host;
             foreach (var table in new[] { "MOV_INVOICES", "MOV_INVOICES_POSITIONS", "MOV_ORDERS", "MOV_ORDERS_POSITIONS", "MOV_PURCHASE", "MOV_PURCHASE_ADVICES",
                 "MOV_PURCHINVOICES", "MOV_PAYMENTS", "BAS_BANKACCOUNTS", "MOV_BANKINGPAYMENTS", "MOV_BANKINGRECORDS", "MOV_REMINDERDOCS", "BAS_ARTICLES", "BAS_CUSTOMERS" })
-                CrudJobsTests.Query("DELETE FROM " + table + " WHERE ID BETWEEN 96000 AND 96999");
+                HostFixture.Query("DELETE FROM " + table + " WHERE ID BETWEEN 96000 AND 96999");
 
             insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", CustomerA, 0, "Statistik Top GmbH");
             insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", CustomerB, 0, "Statistik Zwei");
@@ -80,7 +80,7 @@ namespace Welrotix.Tests
 
         private static void insert(string tableAndColumns, params object[] values)
         {
-            CrudJobsTests.Query("INSERT INTO " + tableAndColumns + " VALUES (" + string.Join(", ", values.Select((value, i) => "@P" + i)) + ")",
+            HostFixture.Query("INSERT INTO " + tableAndColumns + " VALUES (" + string.Join(", ", values.Select((value, i) => "@P" + i)) + ")",
                 values.Select(value => value ?? DBNull.Value).ToArray());
         }
 
@@ -135,7 +135,7 @@ namespace Welrotix.Tests
         [Fact]
         public void StatisticsWithoutViewStatisticsAreRefused()
         {
-            string token = CrudJobsTests.LoginWithout(host, "statistik-ohne", 9611, CustomersRights.ViewStatistics.Id, ProductsRights.ViewStatistics.Id);
+            string token = host.LoginWithout("statistik-ohne", 9611, CustomersRights.ViewStatistics.Id, ProductsRights.ViewStatistics.Id);
 
             foreach (var path in new[] { "api/CustomerStatistics/Single/" + CustomerA, "api/CustomerStatistics/List", "api/ProductStatistics/Single/" + TopArticle, "api/ProductStatistics/List" })
                 Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Get, path, null, token).StatusCode);
@@ -173,7 +173,7 @@ namespace Welrotix.Tests
         public void DashboardLeavesEmptyWhatTheRightsDoNotReach()
         {
             // Without Dashboard_View: the procedures' figures only; finance and supplier stay empty.
-            var dashboard = get("api/Dashboard/Complete", CrudJobsTests.LoginWithout(host, "dashboard-ohne", 9612, DashboardRights.View.Id));
+            var dashboard = get("api/Dashboard/Complete", host.LoginWithout("dashboard-ohne", 9612, DashboardRights.View.Id));
             Assert.Equal(new[] { "Statistik-Artikel Top", null, null, "2", null, null, "0", "501000", null },
                 values(dashboard, "ProductDashboardStatistics.TopTurnoverArticle.Name", "ProductDashboardStatistics.TopSoldArticleLastYear.Name",
                     "ProductDashboardStatistics.SoldCount", "CustomerDashboardStatistics.CustomersWithTurnover",
@@ -181,7 +181,7 @@ namespace Welrotix.Tests
                     "SalesDashboardStatistics.OpenOrdersCount", "SalesDashboardStatistics.CurrentYear.Today", "SupplierDashboardStatistics.Count"));
 
             // Without offers, finance and turnover statistics: those parts alone stay empty.
-            dashboard = get("api/Dashboard/Complete", CrudJobsTests.LoginWithout(host, "dashboard-teilweise", 9613,
+            dashboard = get("api/Dashboard/Complete", host.LoginWithout("dashboard-teilweise", 9613,
                 SalesRights.Offers.Id, FinanceRights.View.Id, StatisticsRights.Turnover.Id));
             Assert.Equal(new[] { "0", "1", null, null, null, "1" },
                 values(dashboard, "SalesDashboardStatistics.OpenOffersCount", "SalesDashboardStatistics.OpenOrdersCount",
