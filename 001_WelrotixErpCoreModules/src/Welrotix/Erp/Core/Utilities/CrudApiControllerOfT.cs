@@ -77,11 +77,7 @@ namespace Welrotix.Erp.Core.Utilities
 		public HttpResponseMessage Delete(IEnumerable<int> ids)
 		{
 			Init();
-			// One by one: the crud service's batch delete cannot walk an in-memory list.
-			foreach (var id in ids)
-			{
-				crudService.Delete<TEntity>(id);
-			}
+			crudService.Delete<TEntity>(ids.Cast<object>().AsQueryable()).Wait();
 			return Request.CreateResponse(HttpStatusCode.NoContent);
 		}
 
