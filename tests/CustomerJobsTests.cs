@@ -97,6 +97,20 @@ namespace Welrotix.Tests
         }
 
         [Fact]
+        public void CustomersAreCreatedAndUpdatedAsList()
+        {
+            var created = HostFixture.Json(host.Send(HttpMethod.Post, "api/Customers/List", new[] { new { LastName = "Nord" }, new { LastName = "Süd" } }));
+            Assert.Equal(2, created.Count());
+            Assert.All(created, customer => Assert.True((int)customer["Number"] > 0));
+            var ids = created.Select(customer => (int)customer["Id"]).ToArray();
+            Assert.Equal(2, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS WHERE ID IN (@P0, @P1)", ids[0], ids[1])));
+
+            var updated = host.Send(HttpMethod.Put, "api/Customers/List", new[] { new { Id = ids[0], LastName = "Nord!" }, new { Id = ids[1], LastName = "Süd!" } });
+            Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
+            Assert.Equal(2, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS WHERE ID IN (@P0, @P1) AND NAME1 LIKE '%!'", ids[0], ids[1])));
+        }
+
+        [Fact]
         public void CreateWithoutTheNewRightIsForbidden()
         {
             string token = host.LoginWithout("hosttest-ohne-neu", 9002, Erp.Core.Modules.Customers.Constants.UserRights.New.Id);

@@ -45,30 +45,29 @@ namespace System.Web.Http.Owin
                 Principal = owinRequest.User
             });
 
+            // The request's user is the thread's principal until the answer is written, since lazy
+            // results run the controllers' code while they are serialized.
             IPrincipal threadPrincipal = Thread.CurrentPrincipal;
             Thread.CurrentPrincipal = owinRequest.User;
-            HttpResponseMessage response;
             try
             {
-                response = await invoker.SendAsync(request, CancellationToken.None);
+                using (request)
+                using (var response = await invoker.SendAsync(request, CancellationToken.None))
+                {
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    context.Response.ReasonPhrase = response.ReasonPhrase;
+                    var headers = response.Content == null ? response.Headers : response.Headers.Concat(response.Content.Headers);
+                    foreach (var header in headers)
+                        context.Response.Headers[header.Key] = header.Value.ToArray();
+                    if (response.Content != null)
+                        await response.Content.CopyToAsync(context.Response.Body);
+                    // What the request registered (controllers, connections) ends once the answer is written.
+                    request.DisposeRequestResources();
+                }
             }
             finally
             {
                 Thread.CurrentPrincipal = threadPrincipal;
-            }
-
-            using (request)
-            using (response)
-            {
-                context.Response.StatusCode = (int)response.StatusCode;
-                context.Response.ReasonPhrase = response.ReasonPhrase;
-                var headers = response.Content == null ? response.Headers : response.Headers.Concat(response.Content.Headers);
-                foreach (var header in headers)
-                    context.Response.Headers[header.Key] = header.Value.ToArray();
-                if (response.Content != null)
-                    await response.Content.CopyToAsync(context.Response.Body);
-                // What the request registered (controllers, connections) ends once the answer is written.
-                request.DisposeRequestResources();
             }
         }
     }
