@@ -62,6 +62,17 @@ namespace Welrotix.Tests
         }
 
         [Fact]
+        public void ExitStopsTheServicesAndHidesTheIcon()
+        {
+            using (var startup = new Startup())
+            {
+                menuItem(startup, "Beenden").PerformClick();
+                Assert.False(apiAnswers());
+                Assert.False(field<NotifyIcon>(startup, "trayIcon").Visible);
+            }
+        }
+
+        [Fact]
         public void UpdateNotificationInsertsItsMenuItemOnce()
         {
             using (var startup = new Startup())

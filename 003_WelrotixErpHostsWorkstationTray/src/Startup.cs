@@ -26,6 +26,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
         private readonly Icon offlineIcon;
 
         private readonly System.Threading.CancellationTokenSource cancellationToken = new System.Threading.CancellationTokenSource();
+        private readonly System.Threading.SynchronizationContext uiContext;
 
         private NotifyType notifyType;
         private bool messageBoxActive;
@@ -46,6 +47,8 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
                 Visible = true,
                 ContextMenuStrip = new ContextMenuStrip()
             };
+            // The first control installs the UI thread's context; balloons from service threads go through it.
+            uiContext = System.Threading.SynchronizationContext.Current;
 
             var dmcItem = new ToolStripMenuItem("Einstellungen (DMC)", null, openDmc);
             dmcItem.Font = new Font(dmcItem.Font, dmcItem.Font.Style | FontStyle.Bold);
@@ -113,7 +116,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
 
             var message = "Ihre eingesetzte Mobile Connector-Version wird nicht mehr unterstüzt." + Environment.NewLine + "Klicken Sie hier um ein Update auszuführen.";
             // The balloon timeout is 30000 ms, about 30 seconds.
-            trayIcon.ShowBalloonTip(30000, "ERP-Information", message, ToolTipIcon.Info);
+            uiContext.Post(state => trayIcon.ShowBalloonTip(30000, "ERP-Information", message, ToolTipIcon.Info), null);
         }
 
         private void insertUpdateMenuItem()
@@ -145,7 +148,8 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
 
         private void exit(object sender, EventArgs eventArgs)
         {
-            OwinServiceLoader.StopServices();
+            // Dispose stops the services and hides the icon, which must be gone before the loop ends.
+            Dispose();
             Application.Exit();
         }
 
