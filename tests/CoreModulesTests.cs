@@ -9,6 +9,7 @@ using System.Web.Http;
 using Welrotix.Erp.Core.Modules.Customers.Entities;
 using Welrotix.Erp.Core.Modules.Products.Entities;
 using Welrotix.Erp.Core.Modules.Products.Services;
+using Welrotix.Erp.Core.Modules.Security.Models;
 using Welrotix.Erp.Core.Modules.Security.Services;
 using Welrotix.Erp.Core.Modules.UserRights.Services;
 using Welrotix.Erp.Core.Utilities;
@@ -136,6 +137,20 @@ namespace Welrotix.Tests
                 command.CommandText = sql;
                 command.ExecuteNonQuery();
             }
+        }
+    }
+
+    public class ErpClaimsIdentityTests
+    {
+        [Fact]
+        public void MobileAccessSetOnTheIdentityIsReadBack()
+        {
+            var identity = new ErpClaimsIdentity("max");
+            identity.SetHasMobileAccess(1, true);
+            identity.SetHasMobileAccess(2, false);
+
+            Assert.Equal(1, identity.GetHasMobileAccess(1));
+            Assert.Equal(0, identity.GetHasMobileAccess(2));
         }
     }
 

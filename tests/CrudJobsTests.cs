@@ -67,6 +67,21 @@ namespace Welrotix.Tests
 
             Assert.True((bool)call(HttpMethod.Get, "api/Employees/Single/" + id)["HasMobileAccess"]);
             call(HttpMethod.Delete, "api/Employees/Single/" + id);
+
+            // The mobile access controller has no actions of its own, but is built for any call.
+            Assert.Equal(HttpStatusCode.NotFound, host.Send(HttpMethod.Get, "api/EmployeesMobileAccess/List").StatusCode);
+        }
+
+        [Fact]
+        public void EmployeesAreEditedAndDeletedWithTheirOwnRightsWithoutTheNewRight()
+        {
+            int id = (int)call(HttpMethod.Post, "api/Employees/Single", new { LoginName = "rechtetest", LastName = "Vorher", IsActive = true })["Id"];
+            string token = host.LoginWithout("mitarbeiter-ohne-neu", 9603, Erp.Core.Modules.Employees.Constants.UserRights.New.Id);
+
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Put, "api/Employees/Single", new { Id = id, LoginName = "rechtetest", LastName = "Nachher", IsActive = true }, token).StatusCode);
+            Assert.Equal("Nachher", (string)call(HttpMethod.Get, "api/Employees/Single/" + id)["LastName"]);
+            Assert.True(host.Send(HttpMethod.Delete, "api/Employees/Single/" + id, null, token).IsSuccessStatusCode);
+            Assert.Equal(JTokenType.Null, call(HttpMethod.Get, "api/Employees/Single/" + id).Type);
         }
 
         [Fact]
@@ -111,6 +126,10 @@ namespace Welrotix.Tests
             Assert.Equal(highest + 1, (int)updated["Number"]);
             Assert.Equal("Ida Interessiert", (string)call(HttpMethod.Get, "api/Suitors/Single/" + id)["DisplayName"]);
 
+            // A country name that matches no country leaves the country empty, on create and update.
+            int unknownId = (int)call(HttpMethod.Post, "api/Suitors/Single", new { LastName = "Fern", Country = "Atlantis" })["Id"];
+            Assert.Null((string)call(HttpMethod.Put, "api/Suitors/Single", new { Id = unknownId, LastName = "Fern", Country = "Atlantis" })["Country"]);
+
             call(HttpMethod.Delete, "api/Suitors/List", new[] { id });
             Assert.Equal(JTokenType.Null, call(HttpMethod.Get, "api/Suitors/Single/" + id).Type);
         }
@@ -135,6 +154,11 @@ namespace Welrotix.Tests
             var refused = host.Send(HttpMethod.Post, "api/SuitorContactPersons/Single", new { ContactId = customerId, LastName = "Falsch" });
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE CUSTID = @P0", customerId)));
+
+            // Creating needs the suitors' New right, not the customers' Edit right.
+            string token = host.LoginWithout("interessent-ohne-kunden", 9604, Erp.Core.Modules.Customers.Constants.UserRights.Edit.Id);
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Post, "api/SuitorContactPersons/Single", new { ContactId = suitorId, LastName = "Neu" }, token).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Post, "api/SuitorContactPersons/List", new[] { new { ContactId = suitorId, LastName = "Liste" } }, token).StatusCode);
         }
 
         [Fact]
@@ -157,6 +181,7 @@ namespace Welrotix.Tests
             Assert.Equal(35.7m, (decimal)read["TotalGross"]);
             var positions = call(HttpMethod.Get, "api/ExternalOrdersPositions/List").Where(item => (int)item["ExternalOrderId"] == id).OrderBy(item => (int)item["PosNo"]).ToList();
             Assert.Equal(new[] { "Schraube", "Mutter" }, positions.Select(item => (string)item["Description"]));
+            Assert.Equal("Mutter", (string)HostFixture.Query("SELECT DESCRIPTION FROM EXT_ORDERS_POSITIONS WHERE DRAFTID = @P0 AND POSNO = 2", id));
 
             read["TotalNet"] = 40m;
             call(HttpMethod.Put, "api/ExternalOrders/Single", read);

@@ -75,6 +75,21 @@ namespace Welrotix.Tests
             Assert.Equal("Muster", (string)person["LastName"]);
             Assert.Equal(0, (int)person["VatFree"]);
             Assert.Equal(0m, (decimal)person["Discount"]);
+
+            // A country name that matches no country leaves the country empty, on create and update.
+            int unknownId = (int)CreateCustomer(host, new { LastName = "Fern", Country = "Atlantis" })["Id"];
+            var updated = host.Send(HttpMethod.Put, "api/Customers/Single", new { Id = unknownId, LastName = "Fern", Country = "Atlantis" });
+            Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
+            Assert.Null((string)HostFixture.Json(updated)["Country"]);
+        }
+
+        [Fact]
+        public void ConcurrentCreatesGetDistinctNumbers()
+        {
+            var numbers = Enumerable.Range(1, 8).AsParallel().WithDegreeOfParallelism(8)
+                .Select(i => (int)CreateCustomer(host, new { LastName = "Gleichzeitig " + i })["Number"]).ToList();
+
+            Assert.Equal(8, numbers.Distinct().Count());
         }
 
         [Fact]
@@ -153,6 +168,19 @@ namespace Welrotix.Tests
         }
 
         [Fact]
+        public void CreatingContactPersonsNeedsTheNewRightNotTheEditRight()
+        {
+            int customerId = (int)CustomersTests.CreateCustomer(host, new { LastName = "Neu ohne Bearbeiten" })["Id"];
+            string withoutEdit = host.LoginWithout("ansprech-ohne-bearbeiten", 9003, Erp.Core.Modules.Customers.Constants.UserRights.Edit.Id);
+            string withoutNew = host.LoginWithout("ansprech-ohne-neu", 9004, Erp.Core.Modules.Customers.Constants.UserRights.New.Id);
+
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Post, "api/CustomerContactPersons/Single", new { ContactId = customerId, LastName = "Einzeln" }, withoutEdit).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Post, "api/CustomerContactPersons/List", new[] { new { ContactId = customerId, LastName = "Liste" } }, withoutEdit).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Post, "api/CustomerContactPersons/List", new[] { new { ContactId = customerId, LastName = "Verboten" } }, withoutNew).StatusCode);
+            Assert.Equal(0, Convert.ToInt32(HostFixture.Query("SELECT COUNT(*) FROM BAS_CUSTOMERS_CONTACTS WHERE CUSTID = @P0 AND CONTNAME1 = @P1", customerId, "Verboten")));
+        }
+
+        [Fact]
         public void ContactPersonIsUpdatedUnderItsCustomerAndDeletedSingleAndAsList()
         {
             int customerId = (int)CustomersTests.CreateCustomer(host, new { LastName = "Kunde A" })["Id"];
@@ -162,6 +190,12 @@ namespace Welrotix.Tests
             var updated = HostFixture.Json(host.Send(HttpMethod.Put, "api/CustomerContactPersons/Single", new { Id = id, ContactId = otherCustomerId, LastName = "Nachher" }));
             Assert.Equal(customerId, (int)updated["ContactId"]);
             Assert.Equal("Nachher", (string)updated["LastName"]);
+
+            // A suitor's contact person is not a customer's: it is neither read nor written here.
+            int suitorId = (int)HostFixture.Json(host.Send(HttpMethod.Post, "api/Suitors/Single", new { LastName = "Interessent" }))["Id"];
+            int suitorPersonId = (int)HostFixture.Json(host.Send(HttpMethod.Post, "api/SuitorContactPersons/Single", new { ContactId = suitorId, LastName = "Interessiert" }))["Id"];
+            Assert.Equal(JTokenType.Null, HostFixture.Json(host.Send(HttpMethod.Put, "api/CustomerContactPersons/Single", new { Id = suitorPersonId, LastName = "Überschrieben" })).Type);
+            Assert.Equal("Interessiert", (string)HostFixture.Query("SELECT CONTNAME1 FROM BAS_CUSTOMERS_CONTACTS WHERE ID = @P0", suitorPersonId));
 
             Assert.Equal(HttpStatusCode.NoContent, host.Send(HttpMethod.Delete, "api/CustomerContactPersons/Single/" + id).StatusCode);
             var ids = new[] { (int)createContactPerson(customerId, "Liste 1")["Id"], (int)createContactPerson(customerId, "Liste 2")["Id"] };

@@ -97,9 +97,9 @@ namespace Welrotix.Tests
         /// <summary>
         /// A mobile client's call through the relay's front for the company, for database 1.
         /// </summary>
-        private HttpResponseMessage throughRelay(HttpMethod method, string endpoint, object body = null, string authorization = null)
+        private HttpResponseMessage throughRelay(HttpMethod method, string endpoint, object body = null, string authorization = null, string companyId = CompanyId)
         {
-            var request = new HttpRequestMessage(method, relayUrl + "companies/" + CompanyId + "/" + endpoint);
+            var request = new HttpRequestMessage(method, relayUrl + "companies/" + companyId + "/" + endpoint);
             if (authorization != "")
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authorization ?? host.Token);
             request.Headers.Add("x-databaseid", HostFixture.DatabaseId.ToString());
@@ -179,6 +179,31 @@ namespace Welrotix.Tests
 
             Assert.Equal(HttpStatusCode.GatewayTimeout, throughRelay(HttpMethod.Get, "api/Customers/List", authorization: "").StatusCode);
             Assert.True(RelayDispatcher.IsConnected);
+        }
+
+        [Fact]
+        public void FailedForwardIsAnsweredWithAnError()
+        {
+            storeCredentials();
+            // An API address where nothing listens, so every forward fails.
+            RelayDispatcher.Connect(relayUrl, "http://localhost:1/", CompanyId, service.GetToken());
+            Assert.True(waitFor(() => RelayDispatcher.IsConnected));
+
+            Assert.Equal(HttpStatusCode.NotImplemented, throughRelay(HttpMethod.Get, "api/Customers/List").StatusCode);
+        }
+
+        [Fact]
+        public void ConnectWhileTheRelayDroppedTheSocketConnectsWithTheNewCredentials()
+        {
+            connect();
+            Assert.Equal(HttpStatusCode.OK, new HttpClient().PostAsync(relayUrl + "admin/" + CompanyId + "/Wartung", null).Result.StatusCode);
+            Assert.True(waitFor(() => !RelayDispatcher.IsConnected));
+
+            service.SetToolCloudCredentials(new ToolCloudCredentials { CompanyId = "Firma-2", RefreshToken = service.GetToolCloudCredentials().RefreshToken });
+            Assert.Equal("200", host.Client.PostAsync("api/RelayConfiguration/RelayConnection", null).Result.Content.ReadAsStringAsync().Result);
+            Assert.True(waitFor(() => RelayDispatcher.IsConnected));
+
+            Assert.Equal(HttpStatusCode.OK, throughRelay(HttpMethod.Get, "api/Customers/List", companyId: "Firma-2").StatusCode);
         }
 
         [Fact]

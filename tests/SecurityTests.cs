@@ -65,6 +65,9 @@ namespace Welrotix.Tests
 
             Assert.DoesNotContain("Gr", encrypted);
             Assert.Equal("Grüße an alle", CipherUtility.Decrypt<RijndaelManaged, UTF8Encoding>(encrypted, "passwort"));
+
+            string lines = "Zeile 1\r\nZeile 2\nZeile 3";
+            Assert.Equal(lines, CipherUtility.Decrypt<RijndaelManaged, UTF8Encoding>(CipherUtility.Encrypt<RijndaelManaged, UTF8Encoding>(lines, "passwort"), "passwort"));
         }
     }
 

@@ -20,7 +20,7 @@ namespace Welrotix.Tests
     [Collection("Host")]
     public class StatisticsJobsTests
     {
-        const int CustomerA = 96001, CustomerB = 96002, Supplier = 96003, TopArticle = 96001, SmallArticle = 96002;
+        const int CustomerA = 96001, CustomerB = 96002, Supplier = 96003, LateSupplier = 96004, TopArticle = 96001, SmallArticle = 96002;
 
         private readonly HostFixture host;
         private readonly DateTime today = DateTime.Today;
@@ -37,6 +37,7 @@ namespace Welrotix.Tests
             insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", CustomerA, 0, "Statistik Top GmbH");
             insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", CustomerB, 0, "Statistik Zwei");
             insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", Supplier, 3, "Lieferant Statistik");
+            insert("BAS_CUSTOMERS (ID, CONTACTTYPE, NAME1)", LateSupplier, 3, "Lieferant Spät");
             insert("BAS_ARTICLES (ID, ARTNO, DESCRIPTION)", TopArticle, "S-1", "Statistik-Artikel Top");
             insert("BAS_ARTICLES (ID, ARTNO, DESCRIPTION)", SmallArticle, "S-2", "Statistik-Artikel Klein");
 
@@ -64,10 +65,12 @@ namespace Welrotix.Tests
             insert("MOV_ORDERS_POSITIONS (ID, ORDID, ARTID, AMOUNT, TOTAL)", 96001, 96002, TopArticle, 50m, 400000m);
             insert("MOV_ORDERS_POSITIONS (ID, ORDID, ARTID, AMOUNT, TOTAL)", 96002, 96002, SmallArticle, 500m, 100000m);
 
-            // Purchases: a booked open purchase delivered on time, a quote request; a due purchase invoice.
+            // Purchases: a booked open purchase delivered a day early, a quote request; a closed purchase
+            // of last year delivered a day late; a due purchase invoice.
             const string purchase = "MOV_PURCHASE (ID, SUPPLIERID, PURCHASEDATE, PURCHASETYPE, PURCHASESTATE, LOCKED, TOTALNET, DELDATE_PLANNED, DELDATE_REAL)";
-            insert(purchase, 96001, Supplier, today, 0, 0, 1, 800m, today, today);
+            insert(purchase, 96001, Supplier, today, 0, 0, 1, 800m, today, today.AddDays(-1));
             insert(purchase, 96002, Supplier, today, 1, 0, 0, 50m, null, null);
+            insert(purchase, 96003, LateSupplier, lastYear, 0, 30, 1, 10m, today, today.AddDays(1));
             insert("MOV_PURCHASE_ADVICES (ID, ARTID, AMOUNT)", 96001, TopArticle, 3m);
             insert("MOV_PURCHINVOICES (ID, SUPPLIERID, PAYUNTILDATE, PAYSTATE, TOTALGROSS)", 96001, Supplier, today.AddDays(-1), 0, 952m);
 
@@ -161,9 +164,9 @@ namespace Welrotix.Tests
             Assert.Equal(new[] { "150", "Hausbank", "952", "500000", (1150 - 952 + 500000).ToString(), "1", "1", "1" },
                 values(dashboard["FinanceDashboardStatistics"], "PosAccountBalance", "BankAccountName", "OpenLiabilitiesAmount", "OpenClaimsAmount",
                     "TotalNetIncluded", "OpenLiabilitiesCount", "OpenClaimsCount", "OpenBanktransfersCount"));
-            Assert.Equal(new[] { "Lieferant Statistik", "800", "1", "100" },
+            Assert.Equal(new[] { "Lieferant Statistik", "800", "1", "Lieferant Statistik", "100" },
                 values(dashboard["SupplierDashboardStatistics"], "TopSupplierCurrentYear.Name", "TopSupplierCurrentYear.Amount", "NewSupplierWithPurchase",
-                    "AccuratestSupplier.Accuracy"));
+                    "AccuratestSupplier.Name", "AccuratestSupplier.Accuracy"));
 
             foreach (var section in new[] { "Product", "Customer", "Finance", "Sales", "Supplier" })
                 Assert.True(JToken.DeepEquals(dashboard[section + "DashboardStatistics"], get("api/Dashboard/" + section + "Statistics")), section);
@@ -183,7 +186,7 @@ namespace Welrotix.Tests
             // Without offers, finance and turnover statistics: those parts alone stay empty.
             dashboard = get("api/Dashboard/Complete", host.LoginWithout("dashboard-teilweise", 9613,
                 SalesRights.Offers.Id, FinanceRights.View.Id, StatisticsRights.Turnover.Id));
-            Assert.Equal(new[] { "0", "1", null, null, null, "1" },
+            Assert.Equal(new[] { "0", "1", null, null, null, "2" },
                 values(dashboard, "SalesDashboardStatistics.OpenOffersCount", "SalesDashboardStatistics.OpenOrdersCount",
                     "FinanceDashboardStatistics.OpenClaimsAmount", "CustomerDashboardStatistics.CustomerTopTurnoverCurrentYear.Name",
                     "SupplierDashboardStatistics.TopSupplierCurrentYear.Name", "SupplierDashboardStatistics.Count"));

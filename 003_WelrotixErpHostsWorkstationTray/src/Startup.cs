@@ -16,7 +16,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
 
     public class Startup : ApplicationContext
     {
-        private const string DMC_DOWNLOAD_URL = @"http://downloads.example/mobile/MobileSetup.exe";
+        private const string DMC_DOWNLOAD_URL = @"https://downloads.example/mobile/MobileSetup.exe";
 
         private readonly NotifyIcon trayIcon;
         private readonly ToolStripMenuItem startItem;

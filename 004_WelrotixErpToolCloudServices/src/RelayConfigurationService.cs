@@ -56,13 +56,9 @@ namespace Welrotix.Erp.ToolCloudServices
                     if (String.IsNullOrWhiteSpace(token))
                         return;
 
-                    // Connect ignores calls while an instance exists, so an open connection is
-                    // closed first. An instance that exists but is not OPEN is left in place, and
-                    // Connect then keeps it.
-                    if (RelayDispatcher.IsConnected)
-                    {
-                        RelayDispatcher.Disconnect();
-                    }
+                    // Connect ignores calls while an instance exists, so an instance, open or
+                    // still reconnecting, is closed first.
+                    RelayDispatcher.Disconnect();
 
                     RelayDispatcher.Connect(
                         RuntimeConstants.ToolCloudRelayServerRequestUrl,
@@ -75,10 +71,7 @@ namespace Welrotix.Erp.ToolCloudServices
 
             public void DisconnectFromRelay()
             {
-                if (RelayDispatcher.IsConnected)
-                {
-                    RelayDispatcher.Disconnect();
-                }
+                RelayDispatcher.Disconnect();
             }
 
             public ValueObjects.RelayConnectionStatus GetConnectionStatus()

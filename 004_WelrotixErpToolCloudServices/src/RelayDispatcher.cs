@@ -257,14 +257,14 @@ namespace Welrotix.Erp.ToolCloudServices
                 }
 
                 // With the Welrotix type requested, the body is sent as that type. Otherwise only
-                // form-urlencoded or JSON is used, and a null ContentType throws into the catch.
+                // form-urlencoded or JSON is used; JSON also without a ContentType.
                 if (!String.IsNullOrWhiteSpace(incomingRequest.AcceptedType) && incomingRequest.AcceptedType.Contains(SecurityConstants.WelrotixContentType))
                 {
                     incomingRequest.ContentType = SecurityConstants.WelrotixContentType;
                     requestMessage.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(SecurityConstants.WelrotixContentType));
                 }
                 else
-                    incomingRequest.ContentType = incomingRequest.ContentType.Contains("application/x-www-form-urlencoded") ? "application/x-www-form-urlencoded" : "application/json";
+                    incomingRequest.ContentType = (incomingRequest.ContentType ?? "").Contains("application/x-www-form-urlencoded") ? "application/x-www-form-urlencoded" : "application/json";
 
                 // The database header is added only when the id parses as a byte, 0 to 255.
                 var dbId = (byte)0;
@@ -294,7 +294,8 @@ namespace Welrotix.Erp.ToolCloudServices
                     requestMessage.Method = HttpMethod.Delete;
 
                 // The handler returns before the API answers. The reply is built in the
-                // continuation.
+                // continuation, with the client of this instance even if it is disposed meanwhile.
+                var responseClient = this.responseClient;
                 this.requestClient
                     .SendAsync(requestMessage).ContinueWith(
                         (taskResult) =>
@@ -309,13 +310,14 @@ namespace Welrotix.Erp.ToolCloudServices
                             // The relay matches the reply to its request by this id.
                             responseMessage.Headers.Add("x-requestId", incomingRequest.Id);
 
-                            // If the forward faulted, reading Result throws inside the
-                            // continuation, outside the surrounding catch, so no reply is posted.
-                            var result = taskResult.Result;
+                            // A failed or timed-out forward gets the error reply below.
+                            var result = taskResult.Status == TaskStatus.RanToCompletion ? taskResult.Result : null;
                             if (result != null)
                             {
+                                // Response-only headers (Server, ETag, Location, ...) have no place
+                                // in a request and are left out.
                                 result.Headers.ToList().ForEach(
-                                    h => responseMessage.Headers.Add(h.Key, h.Value));
+                                    h => responseMessage.Headers.TryAddWithoutValidation(h.Key, h.Value));
                                 responseMessage.Headers.Add("x-statuscode", Convert.ToString((int)result.StatusCode));
 
                                 // The API body is gzip-compressed while the reply is written.
@@ -325,14 +327,14 @@ namespace Welrotix.Erp.ToolCloudServices
                                 responseMessage.Headers.ConnectionClose = false;
 
                                 // Not awaited. A failed post is not observed here.
-                                this.responseClient.SendAsync(responseMessage);
+                                responseClient.SendAsync(responseMessage);
                             }
                             else
                             {
                                 // damit wir nicht ewig auf eine Antwort warten, senden wir eine ungültige Antwort
                                 responseMessage.Headers.Add("x-statuscode", Convert.ToString((int)HttpStatusCode.NotImplemented));
                                 responseMessage.Content = new Utilities.CompressedContent(new StringContent("Fehler bei der Verarbeitung der Anfrage."), new Utilities.GZipCompressor());
-                                this.responseClient.SendAsync(responseMessage);
+                                responseClient.SendAsync(responseMessage);
                             }
 
                             Logger.Instance.Debug("Socket.IO Message Response send");
@@ -367,7 +369,7 @@ namespace Welrotix.Erp.ToolCloudServices
                         {
                             if (this.socket != null)
                             {
-                                this.toolCloudToken = new Services.RelayConfigurationService().GetToken();
+                                this.refreshAuthorizationToken();
                                 this.initClientSocket();
                             }
                         }

@@ -12,7 +12,7 @@ namespace Welrotix.Foundation.Utilities
     {
         public static string Md5Hash(string input)
         {
-            var md5Hash = MD5.Create();
+            using var md5Hash = MD5.Create();
             // ASCII encoding turns every non-ASCII character into '?', so differing non-ASCII
             // inputs can give the same hash.
             var data = Encoding.ASCII.GetBytes(input);

@@ -27,7 +27,8 @@ namespace Welrotix.Tools.Logger
                 Layout = layout,
                 Writer = new StreamWriter(fileStream)
             };
-            // Each call adds another appender to the root.
+            // A repeated call replaces the appender of the previous one, closing its file.
+            log4net.LogManager.GetRepository().ResetConfiguration();
             log4net.Config.BasicConfigurator.Configure(appender);
 
             log4net.Core.Level logFilter;

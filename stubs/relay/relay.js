@@ -102,7 +102,7 @@ function front(req, res, companyId, endpoint, body) {
         HttpMethod: req.method,
         Authorization: req.headers.authorization || '',
         Content: encodeURIComponent(body.toString()),
-        ContentType: req.headers['content-type'] || '',
+        ContentType: req.headers['content-type'],
         AcceptedType: req.headers.accept || '',
         DatabaseId: req.headers['x-databaseid'] || ''
     }));

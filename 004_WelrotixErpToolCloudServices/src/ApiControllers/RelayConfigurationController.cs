@@ -25,9 +25,9 @@ namespace Welrotix.Erp.ToolCloudServices.ApiControllers
         {
             //This service should not be accessible via the relay server
             if (Request.IsAccessingViaToolCloudRelay()) return HttpStatusCode.Unauthorized;
-            // Credentials that fail model validation are rejected here and never reach the
-            // service.
-            if (ModelState.IsValid == false) return HttpStatusCode.BadRequest;
+            // Credentials that fail model validation, or are missing, are rejected here and never
+            // reach the service.
+            if (ModelState.IsValid == false || toolCloudCredentials == null) return HttpStatusCode.BadRequest;
 
             //Store the connection parameters that allow connecting to the relay server
             var configurationService = new RelayConfigurationService();

@@ -77,7 +77,7 @@ namespace Welrotix.Foundation.Security.CipherHelper
                         using (StreamReader sr = new StreamReader(cs))
                         {
                             string str;
-                            while ((str = sr.ReadLine()) != null)
+                            while ((str = sr.ReadToEnd()).Length > 0)
                             {
                                 while (str.EndsWith("\0"))
                                     str = str.Remove(str.Length - 1);

@@ -68,7 +68,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             if (!ModelState.IsValid)
                 throw new HttpResponseException(HttpStatusCode.BadRequest);
 
-            var claim = UserRights.Edit.ToClaim();
+            var claim = UserRights.New.ToClaim();
             if (!Identity.HasClaim(claim.Type, claim.Value))
                 throw new HttpResponseException(HttpStatusCode.Forbidden);
 
@@ -85,7 +85,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             if (!ModelState.IsValid)
                 throw new HttpResponseException(HttpStatusCode.BadRequest);
 
-            var claim = UserRights.Edit.ToClaim();
+            var claim = UserRights.New.ToClaim();
             if (!Identity.HasClaim(claim.Type, claim.Value))
                 throw new HttpResponseException(HttpStatusCode.Forbidden);
 
@@ -210,7 +210,8 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             {
                 var entity = context.ContactPersonItems.Find(contactPersonItem.Id);
 
-                if (entity == null)
+                // Only contact persons of customers are updated here, as only those are read.
+                if (entity == null || !context.Customers.Any(s => s.Id == entity.ContactId))
                     return null;
 
                 // ContactId is taken from the stored row, so an update can never move a contact

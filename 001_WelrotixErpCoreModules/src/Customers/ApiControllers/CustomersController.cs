@@ -26,6 +26,8 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
     /// </summary>
     public class CustomersController : CrudApiController
     {
+        static readonly object numberLock = new object();
+
         public CustomersController()
             : base(UserRights.View.ToClaim(), UserRights.New.ToClaim(), UserRights.Edit.ToClaim(), UserRights.Delete.ToClaim())
         {
@@ -256,34 +258,39 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             contactItem.VatFree = (short)(contactItem.VatFree.DefaultInt(0).IntInRange(0, 1));
             contactItem.Discount = (contactItem.Discount.DefaultDecimal(0.0M).DecimalInRange(0.0M, 100.0M));
 
-            using (var conn = DatabaseConnectionsService.GetConnection(Request))
+            // Number and insert run under one lock, so two concurrent creates cannot read the same
+            // highest number.
+            ContactItem newCustomer;
+            lock (numberLock)
             {
-                QueryService qry = new QueryService(conn);
-                // The primary key comes from the BAS_CUST_PRIMARYKEY generator before insert, so
-                // the id is known before Create runs and each call consumes a value even if the
-                // insert later fails.
-                contactItem.Id = qry.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
-                // The next number is the current highest CUSTNO for customers plus one, read
-                // outside any lock, so two concurrent creates can get the same number. On an empty
-                // table MAX returns NULL; the result then depends on how QueryToInt maps NULL, and
-                // may be 1.
-                contactItem.Number = 1 + qry.QueryToInt("SELECT MAX(CUSTNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType.Value).ToString());
+                using (var conn = DatabaseConnectionsService.GetConnection(Request))
+                {
+                    QueryService qry = new QueryService(conn);
+                    // The primary key comes from the BAS_CUST_PRIMARYKEY generator before insert, so
+                    // the id is known before Create runs and each call consumes a value even if the
+                    // insert later fails.
+                    contactItem.Id = qry.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
+                    // The next number is the current highest CUSTNO for customers plus one. On an
+                    // empty table MAX returns NULL; the result then depends on how QueryToInt maps
+                    // NULL, and may be 1.
+                    contactItem.Number = 1 + qry.QueryToInt("SELECT MAX(CUSTNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType.Value).ToString());
 
-                var cmd = conn.CreateCommand();
-                // Substring match on the lowercased country name; FIRST 1 picks one arbitrary
-                // match when several countries contain the input. An empty input matches every
-                // row, but that result is discarded below in favour of "D".
-                cmd.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
-                cmd.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? "").ToLower() });
-                // ExecuteScalar returns null when no country matches, so ToString throws and the
-                // whole create or update fails for an unknown country name.
-                var countryCode = cmd.ExecuteScalar().ToString();
-                // Blank input becomes "D" regardless of the lookup; any other input is replaced by
-                // the looked-up code, never kept as sent.
-                contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : countryCode;
+                    using var cmd = conn.CreateCommand();
+                    // Substring match on the lowercased country name; FIRST 1 picks one arbitrary
+                    // match when several countries contain the input. An empty input matches every
+                    // row, but that result is discarded below in favour of "D".
+                    cmd.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
+                    cmd.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? "").ToLower() });
+                    // ExecuteScalar returns null when no country matches; the country is then left
+                    // empty.
+                    var countryCode = cmd.ExecuteScalar()?.ToString();
+                    // Blank input becomes "D" regardless of the lookup; any other input is replaced by
+                    // the looked-up code, never kept as sent.
+                    contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : countryCode;
+                }
+
+                newCustomer = crudService.Create<ContactItem>(contactItem);
             }
-
-            ContactItem newCustomer = crudService.Create<ContactItem>(contactItem);
 
             // The record is read back so the caller gets the stored Customer view; AppId is copied
             // over from the created item so the client can match its own record.
@@ -322,10 +329,10 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
 
             using (var conn = DatabaseConnectionsService.GetConnection(Request))
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
                 cmd.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? "").ToLower() });
-                var countryCode = cmd.ExecuteScalar().ToString();
+                var countryCode = cmd.ExecuteScalar()?.ToString();
                 contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : countryCode;
 
                 using (var context = new Core.Data.CoreDataContext(conn))

@@ -151,8 +151,8 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
         }
 
         /// <summary>
-        /// Blocks on the async worker and closes the connection only after both top-customer
-        /// queries have run.
+        /// Blocks on the async worker, whose awaits do not resume on the caller's context, and
+        /// closes the connection only after both top-customer queries have run.
         /// </summary>
         public CustomerDashboardStatistics GetDashboardData(HttpRequestMessage message)
         {
@@ -201,7 +201,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                 customerDataCommand.Dispose();
 
                 return result;
-            });
+            }).ConfigureAwait(false);
 
             var queryService = new QueryService(connection);
 
@@ -232,15 +232,14 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             task.CustomerTopTurnoverCurrentYear.Turnover = Convert.ToDecimal(info["UMSATZ"]);
             task.CustomerTopTurnoverCurrentYear.SoldAmount = Convert.ToInt32(info["ANZAHL"]);
 
-            // Same query over the previous calendar year. Its end date is formatted with the
-            // default ToString rather than ToShortDateString.
+            // Same query over the previous calendar year.
             var info2 = queryService.QueryToRow(@"SELECT FIRST 1 q1.UMSATZ as UMSATZ, q1.Anzahl as ANZAHL, BAS_CUSTOMERS.NAME1 as NAME 
             FROM (SELECT BAS_CUSTOMERS.id, COUNT(MOV_INVOICES.id) as Anzahl, CAST(SUM(MOV_INVOICES.TOTALNET) as FLOAT) as UMSATZ 
                FROM BAS_CUSTOMERS
                INNER JOIN MOV_INVOICES ON((MOV_INVOICES.CUSTID = BAS_CUSTOMERS.ID) AND (MOV_INVOICES.ANTICIPID is null))   
                WHERE ((BAS_CUSTOMERS.CONTACTTYPE=0)) AND (BAS_CUSTOMERS.ID>0) AND
                ((MOV_INVOICES.INVDATE >= '" + DateTime.Now.PreviousYear().FirstDayOfYear().ToShortDateString() +
-                                 @"') AND (MOV_INVOICES.INVDATE <= '" + DateTime.Now.PreviousYear().LastDayOfYear() +
+                                 @"') AND (MOV_INVOICES.INVDATE <= '" + DateTime.Now.PreviousYear().LastDayOfYear().ToShortDateString() +
                                  @"'))
                GROUP BY id) q1
                INNER JOIN BAS_CUSTOMERS ON (BAS_CUSTOMERS.ID = q1.id)   

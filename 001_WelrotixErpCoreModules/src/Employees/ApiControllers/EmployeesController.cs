@@ -6,6 +6,7 @@ using Welrotix.Erp.Foundation.Exceptions;
 using System.Web.Http;
 using Welrotix.Erp.Foundation.Data;
 using System.Data.Common;
+using System;
 
 namespace Welrotix.Erp.Core.Modules.Employees.ApiControllers
 {
@@ -27,13 +28,13 @@ namespace Welrotix.Erp.Core.Modules.Employees.ApiControllers
     [Authorize]
     public class EmployeesMobileAccessController : ApiController
     {
-        readonly EmployeeService employeesService;
+        readonly Lazy<EmployeeService> employeesService;
 
         public EmployeesMobileAccessController()
         {
-            // The service is built from Request during construction, so its connection depends on
-            // what Request holds at that point.
-            employeesService = new EmployeeService(Request);
+            // The service is built from Request on first use, since Request is not yet set during
+            // construction.
+            employeesService = new Lazy<EmployeeService>(() => new EmployeeService(Request));
         }
     }
 }

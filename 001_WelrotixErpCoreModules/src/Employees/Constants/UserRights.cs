@@ -27,14 +27,14 @@ namespace Welrotix.Erp.Core.Modules.Employees.Constants
 
         public static UserRight Edit = new UserRight
         {
-            Id = 1701,
+            Id = 1702,
             Name = "Employees_Edit",
             IsSet = true
         };
 
         public static UserRight Delete = new UserRight
         {
-            Id = 1701,
+            Id = 1703,
             Name = "Employees_Delete",
             IsSet = true
         };

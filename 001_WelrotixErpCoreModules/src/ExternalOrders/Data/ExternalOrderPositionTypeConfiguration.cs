@@ -18,9 +18,7 @@ namespace Welrotix.Erp.Core.Modules.ExternalOrders.Data
             Property(e => e.ArtNo).HasColumnName("ARTNO").HasParameterName("ETP_PRODUCTNO");
             Property(e => e.Amount).HasColumnName("INPUTAMOUNT").HasParameterName("ETP_AMOUNT");
             Property(e => e.Description).HasColumnName("DESCRIPTION").HasParameterName("ETP_DESCRIPTION");
-            // This maps Description a second time, to POSNO and ETP_POSNO, replacing the
-            // DESCRIPTION mapping above; the last call on a property wins.
-            Property(e => e.Description).HasColumnName("POSNO").HasParameterName("ETP_POSNO");
+            Property(e => e.PosNo).HasColumnName("POSNO").HasParameterName("ETP_POSNO");
             Property(e => e.DiscountPercent).HasColumnName("DISCOUNTPERCENT").HasParameterName("ETP_DISCOUNTPERC");
             Property(e => e.Discount).HasColumnName("DISCOUNTNET").HasParameterName("ETP_DISCOUNTNET");
             Property(e => e.VatPercent).HasColumnName("VATPERCENT").HasParameterName("ETP_VATPERC");

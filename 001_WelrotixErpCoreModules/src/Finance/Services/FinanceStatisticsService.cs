@@ -80,7 +80,7 @@ namespace Welrotix.Erp.Core.Modules.Finance.Services
                 reader.Dispose();
                 financeDataCommand.Dispose();
                 return erg;
-            });
+            }).ConfigureAwait(false);
 
             var queryService = new QueryService(connection);
 

@@ -51,7 +51,7 @@ namespace Welrotix.Erp.Core.Modules.GlobalConfigurations.Services
                     {
                         // Option 60 sets SwissRounding. A missing row, a null value or text other
                         // than True/False leaves the value as read.
-                        DbCommand command = connection.CreateCommand();
+                        using DbCommand command = connection.CreateCommand();
                         command.CommandText = "SELECT FIRST 1 OPTIONVALUE FROM SYS_OPTIONS WHERE ID = 60";
 
                         object result = command.ExecuteScalar();

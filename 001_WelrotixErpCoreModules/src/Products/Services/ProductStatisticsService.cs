@@ -341,7 +341,7 @@ namespace Welrotix.Erp.Core.Modules.Products.Services
                     productDataCommand.Dispose();
 
                     return result;
-                });
+                }).ConfigureAwait(false);
 
             // Runs after the await, so the procedure's reader is already closed before this
             // service uses the connection.

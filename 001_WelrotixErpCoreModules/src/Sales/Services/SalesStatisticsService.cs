@@ -89,7 +89,7 @@ namespace Welrotix.Erp.Core.Modules.Sales.Services
                                 // Erhalte den Umsatz des letzten Jahres
                                 statistics.LastYear.RevenueOfMonths.Add(new RevenueOfMonth()
                                 {
-                                    Year = year,
+                                    Year = year - 1,
                                     Month = kind,
                                     Revenue = Math.Round(Convert.ToDecimal(dataReader["LAST_YEAR"]), 2)
                                 });
@@ -150,7 +150,7 @@ namespace Welrotix.Erp.Core.Modules.Sales.Services
 
             // This is awaited before QueryService is created, so the reader is already closed when
             // the statistics queries run.
-            var statistics = await salesDataTask;
+            var statistics = await salesDataTask.ConfigureAwait(false);
 
             var qs = new QueryService(connection);
 

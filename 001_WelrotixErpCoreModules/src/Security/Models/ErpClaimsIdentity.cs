@@ -31,7 +31,7 @@ namespace Welrotix.Erp.Core.Modules.Security.Models {
         }
 
         public int GetHasMobileAccess(int databaseId) {
-            return Convert.ToInt32(GetClaimValue(ErpClaimTypes.HasMobileAccess(databaseId)));
+            return Convert.ToInt32(Convert.ToBoolean(GetClaimValue(ErpClaimTypes.HasMobileAccess(databaseId))));
         }
 
         public void SetHasMobileAccess(int databaseId, bool hasMobileAccess) {

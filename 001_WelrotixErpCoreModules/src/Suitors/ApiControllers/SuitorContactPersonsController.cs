@@ -15,7 +15,6 @@ using Welrotix.Erp.Core.Modules.Suitors.Entities;
 using Welrotix.Erp.Foundation.Data;
 using Welrotix.Erp.Foundation.Extensions;
 using Welrotix.Erp.Core.Modules.Contacts.Entities;
-using CustomersUserRights = Welrotix.Erp.Core.Modules.Customers.Constants.UserRights;
 
 namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers
 {
@@ -59,7 +58,7 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers
             if (!ModelState.IsValid)
                 throw new HttpResponseException(HttpStatusCode.BadRequest);
 
-            if (!Identity.HasClaim(CustomersUserRights.Edit.ToClaim().Type, CustomersUserRights.Edit.ToClaim().Value))
+            if (!Identity.HasClaim(UserRights.New.ToClaim().Type, UserRights.New.ToClaim().Value))
                 throw new HttpResponseException(HttpStatusCode.Forbidden);
 
             Init();
@@ -74,7 +73,7 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers
             if (!ModelState.IsValid)
                 throw new HttpResponseException(HttpStatusCode.BadRequest);
 
-            if (!Identity.HasClaim(CustomersUserRights.Edit.ToClaim().Type, CustomersUserRights.Edit.ToClaim().Value))
+            if (!Identity.HasClaim(UserRights.New.ToClaim().Type, UserRights.New.ToClaim().Value))
                 throw new HttpResponseException(HttpStatusCode.Forbidden);
 
             Init();

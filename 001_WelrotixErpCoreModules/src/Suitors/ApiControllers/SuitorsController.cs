@@ -20,6 +20,8 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers {
 
     public class SuitorsController : CrudApiController {
 
+        static readonly object numberLock = new object();
+
         /* CONSTRUCTOR 
         /**************/
 
@@ -156,21 +158,26 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers {
             contactItem.VatFree = null;
             contactItem.Discount = null;
 
-            using (var connection = DatabaseConnectionsService.GetConnection(Request)) {
+            // Number and insert run under one lock, so two concurrent creates cannot read the same
+            // highest number.
+            ContactItem newContactItem;
+            lock (numberLock) {
+                using (var connection = DatabaseConnectionsService.GetConnection(Request)) {
 
-                var queryService = new QueryService(connection);
-                contactItem.Id = queryService.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
-                contactItem.InteresstNumber = 1 + queryService.QueryToInt("SELECT MAX(INTERESTEDNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType).ToString());
+                    var queryService = new QueryService(connection);
+                    contactItem.Id = queryService.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
+                    contactItem.InteresstNumber = 1 + queryService.QueryToInt("SELECT MAX(INTERESTEDNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType).ToString());
 
-                var command = connection.CreateCommand();
-                command.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
-                command.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? string.Empty).ToLower() });
+                    using var command = connection.CreateCommand();
+                    command.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
+                    command.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? string.Empty).ToLower() });
 
-                string country = command.ExecuteScalar().ToString();
-                contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : country;
+                    string country = command.ExecuteScalar()?.ToString();
+                    contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : country;
+                }
+
+                newContactItem = crudService.Create(contactItem);
             }
-
-            var newContactItem = crudService.Create(contactItem);
             var suitor = crudService.Read<Suitor>(newContactItem.Id);
             suitor.AppId = newContactItem.AppId;
             return suitor;
@@ -190,11 +197,11 @@ namespace Welrotix.Erp.Core.Modules.Suitors.ApiControllers {
             }
 
             using (var connection = DatabaseConnectionsService.GetConnection(Request)) {
-                var command = connection.CreateCommand();
+                using var command = connection.CreateCommand();
                 command.CommandText = "SELECT FIRST 1 CODE FROM SUP_COUNTRIES WHERE LOWER(COUNTRY) LIKE '%' || @COUNTRY || '%'";
                 command.Parameters.Add(new FirebirdSql.Data.FirebirdClient.FbParameter("COUNTRY", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar, 50) { Value = (contactItem.Country ?? string.Empty).ToLower() });
 
-                string country = command.ExecuteScalar().ToString();
+                string country = command.ExecuteScalar()?.ToString();
                 contactItem.Country = string.IsNullOrWhiteSpace(contactItem.Country) ? "D" : country;
 
                 using (var context = new Core.Data.CoreDataContext(connection)) {

@@ -94,8 +94,8 @@ namespace Welrotix.Erp.Core.Modules.Supplier.Services
                 data.TopSupplierLastYear.Amount = Convert.ToDecimal(row["UMSATZ"]);
                 data.TopSupplierLastYear.PurchaseCount = Convert.ToInt32(row["ANZAHL"]);
 
-                // Punctuality is the share of purchases planned this year where the planned date
-                // is not after the real one. For example, 8 of 10 gives QUOTE 80. ANZ_TOTAL > 0
+                // Punctuality is the share of purchases planned this year where the real date is
+                // not after the planned one. For example, 8 of 10 gives QUOTE 80. ANZ_TOTAL > 0
                 // keeps out suppliers with no planned deliveries, so the division never sees zero.
                 row = service.QueryToRow($@"
                 SELECT FIRST 1 * FROM
@@ -104,7 +104,7 @@ namespace Welrotix.Erp.Core.Modules.Supplier.Services
                           (SELECT COUNT(MOV_PURCHASE.id)
                           FROM MOV_PURCHASE
                           WHERE ((MOV_PURCHASE.SUPPLIERID = oSup.ID) AND
-                          (MOV_PURCHASE.DELDATE_PLANNED <= DELDATE_REAL) AND
+                          (MOV_PURCHASE.DELDATE_PLANNED >= DELDATE_REAL) AND
                           ((MOV_PURCHASE.DELDATE_PLANNED >= '{DateTime.Now.FirstDayOfYear().ToShortDateString()}') AND (MOV_PURCHASE.DELDATE_PLANNED <= '{DateTime.Now.LastDayOfYear().ToShortDateString()}')))
                           ) As ANZ_QUOTE,
                           (SELECT COUNT(MOV_PURCHASE.id)

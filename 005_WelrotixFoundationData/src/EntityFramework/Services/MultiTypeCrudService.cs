@@ -93,6 +93,7 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
         {
             _dataContext.SaveChanges();
             _transaction.Commit();
+            _transaction.Dispose();
             // A new transaction is started right after committing so the next operation still has
             // one.
             _transaction = _dataContext.Database.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
@@ -102,6 +103,7 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
         {
             await _dataContext.SaveChangesAsync();
             _transaction.Commit();
+            _transaction.Dispose();
             _transaction = _dataContext.Database.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
         }
 
@@ -110,6 +112,7 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
             // After rolling back, a new transaction is begun so the service stays usable after a
             // failed write.
             _transaction.Rollback();
+            _transaction.Dispose();
             // The failed write's entries leave the context, or the next SaveChanges repeats them.
             foreach (var entry in _dataContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList()) entry.State = EntityState.Detached;
             _transaction = _dataContext.Database.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
