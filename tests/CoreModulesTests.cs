@@ -5,8 +5,12 @@ using System.Net;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Net.Http;
 using System.Web.Http;
 using Welrotix.Erp.Core.Modules.Customers.Entities;
+using Welrotix.Erp.Core.Modules.Customers.Services;
 using Welrotix.Erp.Core.Modules.Products.Entities;
 using Welrotix.Erp.Core.Modules.Products.Services;
 using Welrotix.Erp.Core.Modules.Security.Models;
@@ -151,6 +155,39 @@ namespace Welrotix.Tests
 
             Assert.Equal(1, identity.GetHasMobileAccess(1));
             Assert.Equal(0, identity.GetHasMobileAccess(2));
+        }
+    }
+
+    public class CustomerDashboardTests
+    {
+        /// <summary>
+        /// A request context as some hosts have: what is posted to it runs only after the request's
+        /// own code has returned.
+        /// </summary>
+        class RequestContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+            }
+        }
+
+        [Fact]
+        public void DashboardDataDoesNotWaitForTheCallersContext()
+        {
+            var request = new HttpRequestMessage();
+            request.Headers.Add("x-databaseid", "1");
+            var identity = new ClaimsIdentity("Bearer");
+            identity.AddClaim(new Claim(ErpClaimTypes.UserGroupId(1), "3"));
+
+            var dashboard = Task.Run(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new RequestContext());
+                Thread.CurrentPrincipal = new ClaimsPrincipal(identity);
+                return new CustomerStatisticsService().GetDashboardData(request);
+            });
+
+            Assert.True(dashboard.Wait(TimeSpan.FromSeconds(30)));
+            Assert.NotNull(dashboard.Result.CustomerCount);
         }
     }
 
