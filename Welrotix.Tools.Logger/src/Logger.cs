@@ -39,21 +39,21 @@ namespace Welrotix.Tools.Logger
                     break;
 
                 case 2: // WARNING
-                    logFilter = log4net.Core.Level.Warn; ;
+                    logFilter = log4net.Core.Level.Warn;
                     break;
 
                 case 3: // INFO
-                    logFilter = log4net.Core.Level.Info; ;
+                    logFilter = log4net.Core.Level.Info;
                     break;
 
                 case 4: // DEBUG
                     // Level 4 records everything, not only debug entries.
-                    logFilter = log4net.Core.Level.All; ;
+                    logFilter = log4net.Core.Level.All;
                     break;
 
                 // Any level outside 1 to 4, including 0 or negatives, turns logging off entirely.
                 default:
-                    logFilter = log4net.Core.Level.Off; ;
+                    logFilter = log4net.Core.Level.Off;
                     break;
             }
 
