@@ -13,9 +13,9 @@ namespace Welrotix.Tools.Logger
         {
             var layout = new log4net.Layout.PatternLayout("%d{dd.MM.yyyy - HH:mm:ss} [%-5level] %type - %m%n");
 
-            if (!System.IO.Directory.Exists(logFilePath))
+            if (!Directory.Exists(logFilePath))
             {
-                System.IO.Directory.CreateDirectory(logFilePath);
+                Directory.CreateDirectory(logFilePath);
             }
 
             // The path is joined by plain concatenation, so logFilePath must end with a directory
