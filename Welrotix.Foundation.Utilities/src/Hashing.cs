@@ -12,16 +12,16 @@ namespace Welrotix.Foundation.Utilities
     {
         public static string Md5Hash(string input)
         {
-            using var md5Hash = MD5.Create();
+            using var md5 = MD5.Create();
             // ASCII encoding turns every non-ASCII character into '?', so differing non-ASCII
             // inputs can give the same hash.
             var data = Encoding.ASCII.GetBytes(input);
-            var hash = md5Hash.ComputeHash(data);
+            var hash = md5.ComputeHash(data);
             var results = new StringBuilder();
             // Each byte becomes two uppercase hex digits, so the 16-byte digest gives a
             // 32-character string.
-            foreach (var t in hash)
-                results.Append(t.ToString("X2"));
+            foreach (var hashByte in hash)
+                results.Append(hashByte.ToString("X2"));
 
             return results.ToString();
         }
