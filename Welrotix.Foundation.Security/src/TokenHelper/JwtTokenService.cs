@@ -74,9 +74,8 @@ namespace Welrotix.Foundation.Security.TokenHelper
 
             var tokenInfo = this.tokenHandler.CreateToken(tokenDescriptor);
             var result = this.tokenHandler.WriteToken(tokenInfo);
-            string encrypted = encryptString(result);
 
-            return encrypted;
+            return encryptString(result);
         }
 
         public ClaimsIdentity DeserializeToken(string token)
