@@ -76,12 +76,12 @@ namespace Welrotix.Foundation.Security.CipherHelper
                     {
                         using (StreamReader sr = new StreamReader(cs))
                         {
-                            string str;
-                            while ((str = sr.ReadToEnd()).Length > 0)
+                            string plainText;
+                            while ((plainText = sr.ReadToEnd()).Length > 0)
                             {
-                                while (str.EndsWith("\0"))
-                                    str = str.Remove(str.Length - 1);
-                                result.Add(str);
+                                while (plainText.EndsWith("\0"))
+                                    plainText = plainText.Remove(plainText.Length - 1);
+                                result.Add(plainText);
                             }
                         }
 

@@ -106,8 +106,8 @@ namespace Welrotix.Foundation.Security.TokenHelper
             if (!input.StartsWith(ENCRYPT_IDENTIFIER))
                 return input;
 
-            string str = input.Substring(ENCRYPT_IDENTIFIER.Length);
-            return CipherUtility.Decrypt<RijndaelManaged, UTF8Encoding>(str, this.encryptKey);
+            string encryptedToken = input.Substring(ENCRYPT_IDENTIFIER.Length);
+            return CipherUtility.Decrypt<RijndaelManaged, UTF8Encoding>(encryptedToken, this.encryptKey);
         }
     }
 }
