@@ -84,9 +84,8 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
             string entitySetName = _objectContext.DefaultContainerName + "." + objectSet.EntitySet.Name;
             // Only the first key member is used, so lookups by id support single-column keys only.
             string keyFieldName = objectSet.EntitySet.ElementType.KeyMembers[0].ToString();
-            EntityKey key = new EntityKey(entitySetName,
+            return new EntityKey(entitySetName,
                                 new[] { new EntityKeyMember(keyFieldName, keyValue) });
-            return key;
         }
 
         void commit()
