@@ -143,7 +143,7 @@ namespace Welrotix.Foundation.Data.EntityFramework.Services
 
             // The current principal's identity must be a ClaimsIdentity or this cast throws. A
             // missing claim is reported as HTTP 403.
-            if (!((ClaimsIdentity)System.Threading.Thread.CurrentPrincipal.Identity).HasClaim(claim.Type, claim.Value))
+            if (!((ClaimsIdentity)Thread.CurrentPrincipal.Identity).HasClaim(claim.Type, claim.Value))
                 throw new HttpException(403, "Forbidden");
         }
 
