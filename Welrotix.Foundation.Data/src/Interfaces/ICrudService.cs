@@ -13,11 +13,11 @@ namespace Welrotix.Foundation.Data.Interfaces
     {
         //CRUD operations
         TEntity Create(TEntity entity);
-        Task<IQueryable<TEntity>> Create(IQueryable<TEntity> entity);
+        Task<IQueryable<TEntity>> Create(IQueryable<TEntity> entities);
         TEntity Read(object id);
         IQueryable<TEntity> Read();
         TEntity Update(TEntity entity);
-        Task<IQueryable<TEntity>> Update(IQueryable<TEntity> entity);
+        Task<IQueryable<TEntity>> Update(IQueryable<TEntity> entities);
         void Delete(object id);
         Task Delete(IQueryable<object> ids);
     }
