@@ -37,9 +37,9 @@ namespace Welrotix.Erp.ToolCloudServices.Utilities
             // once.
             using (_content)
             {
-                var output = await _content.ReadAsStreamAsync();
+                var contentStream = await _content.ReadAsStreamAsync();
 
-                await _compressor.Compress(output, stream);
+                await _compressor.Compress(contentStream, stream);
             }
 
         }
