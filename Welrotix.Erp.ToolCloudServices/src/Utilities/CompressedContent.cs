@@ -19,7 +19,7 @@ namespace Welrotix.Erp.ToolCloudServices.Utilities
         public CompressedContent(HttpContent content, ICompressor compressor)
         {
             _content = content;
-            this._compressor = compressor;
+            _compressor = compressor;
 
             addHeaders();
         }
