@@ -273,8 +273,8 @@ namespace Welrotix.Erp.ToolCloudServices
 
                 // Authorization must be "scheme token". A value with no space throws into the
                 // catch, and no reply is sent.
-                var accessToken = incomingRequest.Authorization.Split(' ');
-                requestMessage.Headers.Authorization = new AuthenticationHeaderValue(accessToken[0], accessToken[1]);
+                var authorizationParts = incomingRequest.Authorization.Split(' ');
+                requestMessage.Headers.Authorization = new AuthenticationHeaderValue(authorizationParts[0], authorizationParts[1]);
 
                 // Methods other than these four keep HttpRequestMessage's default, GET, and send
                 // no body.
