@@ -105,7 +105,7 @@ namespace Welrotix.Erp.ToolCloudServices
                         var client = new System.Net.Http.HttpClient();
                         // The call blocks on Result for up to 20 seconds.
                         client.Timeout = new TimeSpan(0, 0, 20);
-                        using (var request = client)
+                        using (client)
                         {
                             var refreshToken = GetToolCloudCredentials().RefreshToken;
 
@@ -113,9 +113,9 @@ namespace Welrotix.Erp.ToolCloudServices
                             // client entry.
                             string clientBase64String = Convert.ToBase64String(new UTF8Encoding().GetBytes(SecurityConstants.Clients.First(e => e.Name == SecurityConstants.WindowsClientName).Id
                                 + ":" + SecurityConstants.Clients.First(e => e.Name == SecurityConstants.WindowsClientName).Secret));
-                            request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", clientBase64String);
+                            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", clientBase64String);
 
-                            request.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
                             var values = new List<KeyValuePair<string, string>>
                         {
@@ -125,7 +125,7 @@ namespace Welrotix.Erp.ToolCloudServices
 
                             var contentPost = new FormUrlEncodedContent(values);
 
-                            var response = request
+                            var response = client
                             .PostAsync(RuntimeConstants.ToolCloudCoreServerRequestUrl + "token", contentPost).Result;
 
                             if (response.StatusCode == HttpStatusCode.OK)
