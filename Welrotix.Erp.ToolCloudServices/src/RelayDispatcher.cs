@@ -24,7 +24,7 @@ namespace Welrotix.Erp.ToolCloudServices
     {
         static RelayDispatcher instance = null;
 
-        Quobject.SocketIoClientDotNet.Client.IO.Options options;
+        IO.Options options;
         Socket socket;
         string toolCloudToken;
         bool canReconnect;
@@ -77,7 +77,7 @@ namespace Welrotix.Erp.ToolCloudServices
             {
                 // True only while the manager is OPEN. An instance that is reconnecting counts as
                 // not connected.
-                return (instance != null && instance.socket != null && instance.socket.Io() != null && instance.socket.Io().ReadyState == Quobject.SocketIoClientDotNet.Client.Manager.ReadyStateEnum.OPEN);
+                return (instance != null && instance.socket != null && instance.socket.Io() != null && instance.socket.Io().ReadyState == Manager.ReadyStateEnum.OPEN);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Welrotix.Erp.ToolCloudServices
 
             // With ForceNew each call gets its own manager, built from the current options
             // including their Query.
-            this.socket = Quobject.SocketIoClientDotNet.Client.IO.Socket(relayUrl, this.options);
+            this.socket = IO.Socket(relayUrl, this.options);
             // AutoConnect is false, so handlers are registered before Connect and no early event
             // is missed.
             registerSocketHandles();
@@ -157,7 +157,7 @@ namespace Welrotix.Erp.ToolCloudServices
             {
                 // With unlimited attempts the library keeps retrying, with the delay between
                 // attempts bounded by ReconnectionDelay and ReconnectionDelayMax.
-                this.options = new Quobject.SocketIoClientDotNet.Client.IO.Options
+                this.options = new IO.Options
                 {
                     AutoConnect = false,
                     Reconnection = true,
@@ -197,8 +197,8 @@ namespace Welrotix.Erp.ToolCloudServices
             if (this.socket == null)
                 return;
 
-            this.socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT_ATTEMPT, onReconnectAttempt);
-            this.socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, onDisconnect);
+            this.socket.On(Socket.EVENT_RECONNECT_ATTEMPT, onReconnectAttempt);
+            this.socket.On(Socket.EVENT_DISCONNECT, onDisconnect);
             this.socket.On("ApiRequest", onApiRequest);
             this.socket.On("CheckingSocketConnection", onCheckingSocketConnection);
             this.socket.On("ForceDisconnect_Unauthorized", onForceDisconnect_Unauthorized);
