@@ -25,7 +25,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
         private readonly Icon onlineIcon;
         private readonly Icon offlineIcon;
 
-        private readonly System.Threading.CancellationTokenSource cancellationToken = new System.Threading.CancellationTokenSource();
+        private readonly System.Threading.CancellationTokenSource cancellationTokenSource = new System.Threading.CancellationTokenSource();
         private readonly System.Threading.SynchronizationContext uiContext;
 
         private NotifyType notifyType;
@@ -65,7 +65,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
             // Services start on construction, so the menu begins in the running state.
             OwinServiceLoader.StartServices(showUpdateNotification);
             switchState(true);
-            watchConnectionStatus(cancellationToken.Token);
+            watchConnectionStatus(cancellationTokenSource.Token);
         }
 
         private void trayIconOnBalloonTipClicked(object sender, EventArgs eventArgs)
@@ -186,7 +186,7 @@ namespace Welrotix.Erp.Hosts.WorkstationTray
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            cancellationToken.Cancel();
+            cancellationTokenSource.Cancel();
             trayIcon.Visible = false;
             OwinServiceLoader.StopServices();
             base.Dispose(disposing);
