@@ -41,13 +41,13 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             // The customer id is an int, so concatenating it cannot inject SQL text.
             var query = "select * from SP_DERP_CUSTOMERTURNOVERBYID("+ Convert.ToString(customerId) +")";
 
-            var command2 = connection.CreateCommand();
-            command2.CommandText = query;
+            var command = connection.CreateCommand();
+            command.CommandText = query;
 
-            var reader = command2.ExecuteReaderAsync().ContinueWith((task) =>
+            var readTask = command.ExecuteReaderAsync().ContinueWith((task) =>
             {
-                var reader2 = task.Result;
-                while (reader2.Read())
+                var reader = task.Result;
+                while (reader.Read())
                 {
                     // A row that fails to convert is skipped, but months already added from that
                     // row stay in the list.
@@ -63,11 +63,11 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                             {
                                 Year = i <= currentMonth ? currentYear : currentYear - 1,
                                 Month = Convert.ToInt32(i),
-                                Revenue = Convert.ToDecimal(reader2["MONTH" + Convert.ToString(i)])
+                                Revenue = Convert.ToDecimal(reader["MONTH" + Convert.ToString(i)])
                             });
                         }
-                        statistics.TotalRevenue = Convert.ToDecimal(reader2["TURNOVERTOTAL"]);
-                        statistics.CurrentBalance = Convert.ToDecimal(reader2["BALANCE"]);
+                        statistics.TotalRevenue = Convert.ToDecimal(reader["TURNOVERTOTAL"]);
+                        statistics.CurrentBalance = Convert.ToDecimal(reader["BALANCE"]);
                     }
                     catch
                     {
@@ -75,14 +75,14 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                     }
                 }
 
-                reader2.Close();
-                reader2.Dispose();
+                reader.Close();
+                reader.Dispose();
             });
 
             // Blocks until the reader callback finishes, so statistics is complete before the
             // connection is closed.
-            Task.WaitAll(reader);
-            command2.Dispose();
+            Task.WaitAll(readTask);
+            command.Dispose();
 
             connection.Close();
             connection.Dispose();
@@ -109,10 +109,10 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             var command = connection.CreateCommand();
             command.CommandText = query;
 
-            var reader = command.ExecuteReaderAsync().ContinueWith((task) =>
+            var readTask = command.ExecuteReaderAsync().ContinueWith((task) =>
             {
-                var reader2 = task.Result;
-                while (reader2.Read())
+                var reader = task.Result;
+                while (reader.Read())
                 {
                     try
                     {
@@ -123,12 +123,12 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                             {
                                 Year = i <= currentMonth ? currentYear : currentYear - 1,
                                 Month = Convert.ToInt32(i),
-                                Revenue = Convert.ToDecimal(reader2["MONTH" + Convert.ToString(i)])
+                                Revenue = Convert.ToDecimal(reader["MONTH" + Convert.ToString(i)])
                             });
                         }
-                        info.CustomerId = Convert.ToInt32(reader2["CUSTID"]);
-                        info.TotalRevenue = Convert.ToDecimal(reader2["TURNOVERTOTAL"]);
-                        info.CurrentBalance = Convert.ToDecimal(reader2["BALANCE"]);
+                        info.CustomerId = Convert.ToInt32(reader["CUSTID"]);
+                        info.TotalRevenue = Convert.ToDecimal(reader["TURNOVERTOTAL"]);
+                        info.CurrentBalance = Convert.ToDecimal(reader["BALANCE"]);
                         statistics.Add(info);
                     }
                     catch
@@ -137,11 +137,11 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                     }
                 }
 
-                reader2.Close();
-                reader2.Dispose();
+                reader.Close();
+                reader.Dispose();
             });
 
-            Task.WaitAll(reader);
+            Task.WaitAll(readTask);
             command.Dispose();
 
             connection.Close();
