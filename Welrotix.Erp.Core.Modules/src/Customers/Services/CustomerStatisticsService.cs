@@ -174,9 +174,9 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             var customerDataCommand = connection.CreateCommand();
             customerDataCommand.CommandText = query;
 
-            var task = await customerDataCommand.ExecuteReaderAsync().ContinueWith((data) =>
+            var statistics = await customerDataCommand.ExecuteReaderAsync().ContinueWith((task) =>
             {
-                var reader = data.Result;
+                var reader = task.Result;
                 var result = new CustomerDashboardStatistics();
 
                 // When more than one row is returned, the last row's values win.
@@ -210,13 +210,13 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             if (!Thread.CurrentPrincipal.Identity.HasUserRights(Modules.Dashboard.Constants.UserRights.View, Modules.Customers.Constants.UserRights.View,
                 Modules.Statistics.Constants.UserRights.Turnover))
             {
-                return task;
+                return statistics;
             }
 
             // Finds the customer with the highest net invoice total this year. It counts only
             // contact type 0, ids above 0 and invoices whose ANTICIPID is null, and returns the
             // name, total and invoice count.
-            var info = queryService.QueryToRow(@"SELECT FIRST 1 q1.UMSATZ as UMSATZ, q1.Anzahl as ANZAHL, BAS_CUSTOMERS.NAME1 as NAME 
+            var currentYearTop = queryService.QueryToRow(@"SELECT FIRST 1 q1.UMSATZ as UMSATZ, q1.Anzahl as ANZAHL, BAS_CUSTOMERS.NAME1 as NAME 
             FROM (SELECT BAS_CUSTOMERS.id, COUNT(MOV_INVOICES.id) as Anzahl, CAST(SUM(MOV_INVOICES.TOTALNET) as FLOAT) as UMSATZ 
                FROM BAS_CUSTOMERS
                INNER JOIN MOV_INVOICES ON((MOV_INVOICES.CUSTID = BAS_CUSTOMERS.ID) AND (MOV_INVOICES.ANTICIPID is null))   
@@ -228,12 +228,12 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             ORDER BY UMSATZ DESC "
                 );
 
-            task.CustomerTopTurnoverCurrentYear.Name = Convert.ToString(info["NAME"]);
-            task.CustomerTopTurnoverCurrentYear.Turnover = Convert.ToDecimal(info["UMSATZ"]);
-            task.CustomerTopTurnoverCurrentYear.SoldAmount = Convert.ToInt32(info["ANZAHL"]);
+            statistics.CustomerTopTurnoverCurrentYear.Name = Convert.ToString(currentYearTop["NAME"]);
+            statistics.CustomerTopTurnoverCurrentYear.Turnover = Convert.ToDecimal(currentYearTop["UMSATZ"]);
+            statistics.CustomerTopTurnoverCurrentYear.SoldAmount = Convert.ToInt32(currentYearTop["ANZAHL"]);
 
             // Same query over the previous calendar year.
-            var info2 = queryService.QueryToRow(@"SELECT FIRST 1 q1.UMSATZ as UMSATZ, q1.Anzahl as ANZAHL, BAS_CUSTOMERS.NAME1 as NAME 
+            var lastYearTop = queryService.QueryToRow(@"SELECT FIRST 1 q1.UMSATZ as UMSATZ, q1.Anzahl as ANZAHL, BAS_CUSTOMERS.NAME1 as NAME 
             FROM (SELECT BAS_CUSTOMERS.id, COUNT(MOV_INVOICES.id) as Anzahl, CAST(SUM(MOV_INVOICES.TOTALNET) as FLOAT) as UMSATZ 
                FROM BAS_CUSTOMERS
                INNER JOIN MOV_INVOICES ON((MOV_INVOICES.CUSTID = BAS_CUSTOMERS.ID) AND (MOV_INVOICES.ANTICIPID is null))   
@@ -246,11 +246,11 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
             ORDER BY UMSATZ DESC "
                 );
 
-            task.CustomerTopTurnoverLastYear.Name = Convert.ToString(info2["NAME"]);
-            task.CustomerTopTurnoverLastYear.Turnover = Convert.ToDecimal(info2["UMSATZ"]);
-            task.CustomerTopTurnoverLastYear.SoldAmount = Convert.ToInt32(info2["ANZAHL"]);
+            statistics.CustomerTopTurnoverLastYear.Name = Convert.ToString(lastYearTop["NAME"]);
+            statistics.CustomerTopTurnoverLastYear.Turnover = Convert.ToDecimal(lastYearTop["UMSATZ"]);
+            statistics.CustomerTopTurnoverLastYear.SoldAmount = Convert.ToInt32(lastYearTop["ANZAHL"]);
 
-            return task;
+            return statistics;
         }
     }
 }
