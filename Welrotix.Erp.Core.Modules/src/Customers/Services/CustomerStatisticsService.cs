@@ -62,7 +62,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                             statistics.RevenueOfLastMonths.Add(new RevenueOfMonth
                             {
                                 Year = i <= currentMonth ? currentYear : currentYear - 1,
-                                Month = Convert.ToInt32(i),
+                                Month = i,
                                 Revenue = Convert.ToDecimal(reader["MONTH" + Convert.ToString(i)])
                             });
                         }
@@ -122,7 +122,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.Services
                             info.RevenueOfLastMonths.Add(new RevenueOfMonth
                             {
                                 Year = i <= currentMonth ? currentYear : currentYear - 1,
-                                Month = Convert.ToInt32(i),
+                                Month = i,
                                 Revenue = Convert.ToDecimal(reader["MONTH" + Convert.ToString(i)])
                             });
                         }
