@@ -52,7 +52,7 @@ namespace Welrotix.Erp.Core.Modules.Finance.Services
             var financeData = await financeDataCommand.ExecuteReaderAsync().ContinueWith((task) =>
             {
                 var reader = task.Result;
-                var erg = new FinanceDashboardStatistics();
+                var result = new FinanceDashboardStatistics();
                 // If several rows come back, each overwrites the previous one, so the last row
                 // wins.
                 while (reader.Read())
@@ -63,13 +63,13 @@ namespace Welrotix.Erp.Core.Modules.Finance.Services
                     {
                         // A database NULL becomes a null property, so the dashboard can tell "no
                         // value" from zero.
-                        erg.PosAccountBalance = reader["POSACCOUNTBALANCE"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["POSACCOUNTBALANCE"]);
-                        erg.BankAccountName = reader["BANKACCOUNTNAME"] is DBNull ? null : Convert.ToString(reader["BANKACCOUNTNAME"]);
-                        erg.BankAccountBalance = reader["BANKACCOUNTBALANCE"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["BANKACCOUNTBALANCE"]);
+                        result.PosAccountBalance = reader["POSACCOUNTBALANCE"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["POSACCOUNTBALANCE"]);
+                        result.BankAccountName = reader["BANKACCOUNTNAME"] is DBNull ? null : Convert.ToString(reader["BANKACCOUNTNAME"]);
+                        result.BankAccountBalance = reader["BANKACCOUNTBALANCE"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["BANKACCOUNTBALANCE"]);
 
-                        erg.OpenLiabilitiesAmount = reader["OPENLIABILITIES"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["OPENLIABILITIES"]);
-                        erg.OpenClaimsAmount = reader["OPENCLAIMSAMOUNT"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["OPENCLAIMSAMOUNT"]);
-                        erg.TotalNet = reader["TOTALNET"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["TOTALNET"]);
+                        result.OpenLiabilitiesAmount = reader["OPENLIABILITIES"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["OPENLIABILITIES"]);
+                        result.OpenClaimsAmount = reader["OPENCLAIMSAMOUNT"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["OPENCLAIMSAMOUNT"]);
+                        result.TotalNet = reader["TOTALNET"] is DBNull ? null : (decimal?)Convert.ToDecimal(reader["TOTALNET"]);
                     }
                     catch
                     {
@@ -79,7 +79,7 @@ namespace Welrotix.Erp.Core.Modules.Finance.Services
                 reader.Close();
                 reader.Dispose();
                 financeDataCommand.Dispose();
-                return erg;
+                return result;
             }).ConfigureAwait(false);
 
             var queryService = new QueryService(connection);
