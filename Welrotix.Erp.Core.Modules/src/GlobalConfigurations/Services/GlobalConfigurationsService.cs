@@ -106,9 +106,9 @@ namespace Welrotix.Erp.Core.Modules.GlobalConfigurations.Services
                 object value = property.GetValue(input);
                 if(value != null)
                 {
-                    byte[] badString = sourceEncoding.GetBytes(value.ToString());
+                    byte[] bytes = sourceEncoding.GetBytes(value.ToString());
 
-                    property.SetValue(input, destinationEncoding.GetString(badString));
+                    property.SetValue(input, destinationEncoding.GetString(bytes));
                 }
             }
         }
