@@ -181,9 +181,9 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
 
                 // Exactly one customer with this id and CONTACTTYPE 0 must exist. A missing
                 // customer or one of another contact type fails the check below.
-                var @checkCustomerType = string.Format("SELECT COUNT(ID) FROM BAS_CUSTOMERS WHERE ID = {0} AND CONTACTTYPE = {1}", contactPersonItem.ContactId, (short)0);
+                var checkCustomerType = string.Format("SELECT COUNT(ID) FROM BAS_CUSTOMERS WHERE ID = {0} AND CONTACTTYPE = {1}", contactPersonItem.ContactId, (short)0);
 
-                if (queryService.QueryToInt(@checkCustomerType) != 1)
+                if (queryService.QueryToInt(checkCustomerType) != 1)
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
 
                 // The key is drawn from the Firebird generator before the insert. The generator
