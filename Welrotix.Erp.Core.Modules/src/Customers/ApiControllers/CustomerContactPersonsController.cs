@@ -12,6 +12,7 @@ using Welrotix.Erp.Core.Modules.Customers.Entities;
 using Welrotix.Erp.Core.Modules.Contacts.Entities;
 using Welrotix.Erp.Core.Utilities;
 using Welrotix.Erp.Foundation.Data;
+using Welrotix.Erp.Foundation.Enums;
 using Welrotix.Erp.Foundation.Extensions;
 
 namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
@@ -181,7 +182,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
 
                 // Exactly one customer with this id and CONTACTTYPE 0 must exist. A missing
                 // customer or one of another contact type fails the check below.
-                var checkCustomerType = string.Format("SELECT COUNT(ID) FROM BAS_CUSTOMERS WHERE ID = {0} AND CONTACTTYPE = {1}", contactPersonItem.ContactId, (short)0);
+                var checkCustomerType = string.Format("SELECT COUNT(ID) FROM BAS_CUSTOMERS WHERE ID = {0} AND CONTACTTYPE = {1}", contactPersonItem.ContactId, (short)ContactType.Customer);
 
                 if (queryService.QueryToInt(checkCustomerType) != 1)
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
