@@ -41,9 +41,9 @@ namespace Welrotix.Erp.Core.Modules.Employees.Services
             return crudService.Read<Employee>().FirstOrDefault(e => e.LoginName == name);
         }
 
-        public EmployeeMobileAccess UpdateMobileAccess(EmployeeMobileAccess employees)
+        public EmployeeMobileAccess UpdateMobileAccess(EmployeeMobileAccess employee)
         {
-            return crudService.Update(employees);
+            return crudService.Update(employee);
         }
 
         public async Task<IQueryable<EmployeeMobileAccess>> UpdateMobileAccess(IQueryable<EmployeeMobileAccess> employees)
