@@ -12,11 +12,11 @@ namespace Welrotix.Erp.Core.Modules.DeliveryConditions.Data
             // by convention on Id.
             ToTable("V_DERP_DELIVERYCONDITIONS");
 
-            Property(e => e.Id).HasColumnName(("ID"));
-            Property(e => e.Label).HasColumnName(("LABEL"));
-            Property(e => e.OfferText).HasColumnName(("OFFERTEXT"));
-            Property(e => e.OrderText).HasColumnName(("ORDERTEXT"));
-            Property(e => e.DeliveryNoteText).HasColumnName(("DELIVERYNOTETEXT"));
+            Property(e => e.Id).HasColumnName("ID");
+            Property(e => e.Label).HasColumnName("LABEL");
+            Property(e => e.OfferText).HasColumnName("OFFERTEXT");
+            Property(e => e.OrderText).HasColumnName("ORDERTEXT");
+            Property(e => e.DeliveryNoteText).HasColumnName("DELIVERYNOTETEXT");
         }
     }
 }

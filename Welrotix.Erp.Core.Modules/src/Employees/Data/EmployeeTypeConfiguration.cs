@@ -13,26 +13,26 @@ namespace Welrotix.Erp.Core.Modules.Employees.Data
             ToTable("V_DERP_EMPLOYEES");
             HasKey(employee => employee.Id);
 
-            Property(employee => employee.Id).HasColumnName(("ID"));
-            Property(employee => employee.UserGroupId).HasColumnName(("USERGROUP"));
-            Property(employee => employee.Salutation).HasColumnName(("SALUTATION"));
-            Property(employee => employee.EMail).HasColumnName(("EMAIL"));
-            Property(employee => employee.Department).HasColumnName(("DEPARTMENT"));
-            Property(employee => employee.Title).HasColumnName(("TITLE"));
+            Property(employee => employee.Id).HasColumnName("ID");
+            Property(employee => employee.UserGroupId).HasColumnName("USERGROUP");
+            Property(employee => employee.Salutation).HasColumnName("SALUTATION");
+            Property(employee => employee.EMail).HasColumnName("EMAIL");
+            Property(employee => employee.Department).HasColumnName("DEPARTMENT");
+            Property(employee => employee.Title).HasColumnName("TITLE");
             // NAME1 and NAME2 are taken as first and last name. Swapping them would silently
             // invert names in every response.
-            Property(employee => employee.FirstName).HasColumnName(("NAME1"));
-            Property(employee => employee.LastName).HasColumnName(("NAME2"));
-            Property(employee => employee.Street).HasColumnName(("STREET"));
-            Property(employee => employee.City).HasColumnName(("CITY"));
-            Property(employee => employee.ZipCode).HasColumnName(("ZIPCODE"));
-            Property(employee => employee.Country).HasColumnName(("COUNTRY"));
-            Property(employee => employee.IsActive).HasColumnName(("ISACTIVE"));
+            Property(employee => employee.FirstName).HasColumnName("NAME1");
+            Property(employee => employee.LastName).HasColumnName("NAME2");
+            Property(employee => employee.Street).HasColumnName("STREET");
+            Property(employee => employee.City).HasColumnName("CITY");
+            Property(employee => employee.ZipCode).HasColumnName("ZIPCODE");
+            Property(employee => employee.Country).HasColumnName("COUNTRY");
+            Property(employee => employee.IsActive).HasColumnName("ISACTIVE");
             // HasMobileAccess is read here as well, so Employee shows the value written through
             // EmployeeMobileAccess.
-            Property(employee => employee.HasMobileAccess).HasColumnName(("MOBILEACCESS"));
-            Property(employee => employee.LoginName).HasColumnName(("LOGIN"));
-            Property(employee => employee.PasswordHash).HasColumnName(("PASSHASH"));            
+            Property(employee => employee.HasMobileAccess).HasColumnName("MOBILEACCESS");
+            Property(employee => employee.LoginName).HasColumnName("LOGIN");
+            Property(employee => employee.PasswordHash).HasColumnName("PASSHASH");            
         }
     }
 
@@ -44,8 +44,8 @@ namespace Welrotix.Erp.Core.Modules.Employees.Data
             HasKey(e => e.Id);
 
             // parameterNames
-            Property(e => e.Id).HasColumnName(("ID")).HasParameterName(("E_ID"));
-            Property(e => e.HasMobileAccess).HasColumnName(("MOBILEACCESS")).HasParameterName(("E_MOBILEACCESS"));
+            Property(e => e.Id).HasColumnName("ID").HasParameterName("E_ID");
+            Property(e => e.HasMobileAccess).HasColumnName("MOBILEACCESS").HasParameterName("E_MOBILEACCESS");
 
             // use stored procedure for updates, they will be executed with the defined parameter names as input variables
             MapToStoredProcedures(sp => { sp.Update(update => update.HasName("SP_DERP_EMPLOYEES_U")); });
