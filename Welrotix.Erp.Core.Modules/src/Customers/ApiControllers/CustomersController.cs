@@ -265,15 +265,15 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             {
                 using (var conn = DatabaseConnectionsService.GetConnection(Request))
                 {
-                    QueryService qry = new QueryService(conn);
+                    QueryService queryService = new QueryService(conn);
                     // The primary key comes from the BAS_CUST_PRIMARYKEY generator before insert, so
                     // the id is known before Create runs and each call consumes a value even if the
                     // insert later fails.
-                    contactItem.Id = qry.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
+                    contactItem.Id = queryService.QueryToInt("SELECT GEN_ID(BAS_CUST_PRIMARYKEY, 1) FROM RDB$DATABASE");
                     // The next number is the current highest CUSTNO for customers plus one. On an
                     // empty table MAX returns NULL; the result then depends on how QueryToInt maps
                     // NULL, and may be 1.
-                    contactItem.Number = 1 + qry.QueryToInt("SELECT MAX(CUSTNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType.Value).ToString());
+                    contactItem.Number = 1 + queryService.QueryToInt("SELECT MAX(CUSTNO) FROM BAS_CUSTOMERS WHERE CONTACTTYPE = " + ((short)contactItem.ContactType.Value).ToString());
 
                     using var cmd = conn.CreateCommand();
                     // Substring match on the lowercased country name; FIRST 1 picks one arbitrary
