@@ -229,7 +229,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
         private Customer addCustomer(ContactItem contactItem)
         {
             // Edit user and date are set by the server on every write and ignore client values.
-            contactItem.EditUser = (Identity.GetUserId(this.Request.DatabaseId()));
+            contactItem.EditUser = Identity.GetUserId(this.Request.DatabaseId());
             contactItem.EditDate = DateTime.Now;
             // Location and ContactType are always overwritten, so callers cannot create or move
             // records of other types through this controller.
@@ -256,7 +256,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             // VatFree is forced into 0..1 and Discount into 0..100, so out-of-range input is not
             // rejected.
             contactItem.VatFree = (short)(contactItem.VatFree.DefaultInt(0).IntInRange(0, 1));
-            contactItem.Discount = (contactItem.Discount.DefaultDecimal(0.0M).DecimalInRange(0.0M, 100.0M));
+            contactItem.Discount = contactItem.Discount.DefaultDecimal(0.0M).DecimalInRange(0.0M, 100.0M);
 
             // Number and insert run under one lock, so two concurrent creates cannot read the same
             // highest number.
@@ -307,7 +307,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
         private Customer updateCustomer(ContactItem contactItem)
         {
             // Same defaulting as on create; keep both methods in step when changing these rules.
-            contactItem.EditUser = (Identity.GetUserId(this.Request.DatabaseId()));
+            contactItem.EditUser = Identity.GetUserId(this.Request.DatabaseId());
             contactItem.EditDate = DateTime.Now;
             contactItem.Location = 1000;
             contactItem.ContactType = ContactType.Customer;
@@ -325,7 +325,7 @@ namespace Welrotix.Erp.Core.Modules.Customers.ApiControllers
             contactItem.DefaultPriceKind = (PriceKind)(((int?)contactItem.DefaultPriceKind).DefaultInt(-1));
             contactItem.PriceListId = contactItem.PriceListId.DefaultInt(0);
             contactItem.VatFree = (short)(contactItem.VatFree.DefaultInt(0).IntInRange(0, 1));
-            contactItem.Discount = (contactItem.Discount.DefaultDecimal(0.0M).DecimalInRange(0.0M, 100.0M));
+            contactItem.Discount = contactItem.Discount.DefaultDecimal(0.0M).DecimalInRange(0.0M, 100.0M);
 
             using (var conn = DatabaseConnectionsService.GetConnection(Request))
             {
