@@ -17,10 +17,10 @@ namespace Welrotix.Erp.Core.Modules.Supplier.Services
         /// </summary>
         public SupplierDashboardStatistics GetDashboardData(HttpRequestMessage message)
         {
-            var _connection = DatabaseConnectionsService.GetConnection(message);
+            var connection = DatabaseConnectionsService.GetConnection(message);
             SupplierDashboardStatistics data = new SupplierDashboardStatistics();
 
-            var service = new QueryService(_connection);
+            var service = new QueryService(connection);
 
             // Both rights are required. The check runs after the connection is opened, so missing
             // rights still cost a connection lookup.
