@@ -47,8 +47,8 @@ namespace Welrotix.Erp.Core.Modules.Products.Services
             // The window starts at the beginning of the day one year ago and ends now, so it can
             // cover up to thirteen calendar months, e.g. from 2023-05-17 00:00 to 2024-05-17 14:30
             // gives labels 2023.5 to 2024.5.
-            var revenueForLastMonths = DateTime.Now.AddYears(-1).BeginOfDay();
-            var revenueForToday = DateTime.Now;
+            var revenueForMonthsFromDate = DateTime.Now.AddYears(-1).BeginOfDay();
+            var revenueForMonthsToDate = DateTime.Now;
             // Year and month are joined into one text LABEL such as "2024.3" so a single group key
             // can be used; the reader splits it again on the dot.
             var revenueForMonthsSql =
@@ -96,8 +96,8 @@ namespace Welrotix.Erp.Core.Modules.Products.Services
 
             var revenueForMonthsCommand = connection.CreateCommand();
             revenueForMonthsCommand.CommandText = revenueForMonthsSql;
-            AddParameter(revenueForMonthsCommand, "@fromDate", revenueForLastMonths);
-            AddParameter(revenueForMonthsCommand, "@toDate", revenueForToday);
+            AddParameter(revenueForMonthsCommand, "@fromDate", revenueForMonthsFromDate);
+            AddParameter(revenueForMonthsCommand, "@toDate", revenueForMonthsToDate);
             AddParameter(revenueForMonthsCommand, "@productId", productId);
             var getRevenueForMonths = revenueForMonthsCommand
                 .ExecuteReaderAsync()
