@@ -18,7 +18,7 @@ namespace Welrotix.Erp.Core.Modules.Security.Services{
     public class IdentityService{
 
         public ErpClaimsIdentity GetIdentity(string userName, string password, bool toolCloudAccess) {
-            var connectionIds = new Dictionary<Int32, Int32>();
+            var employeeIds = new Dictionary<Int32, Int32>();
             var mobileAccess = new Dictionary<int, bool>();
             var databaseIds = DatabaseConnectionsService.GetDatabaseIds();
 
@@ -33,7 +33,7 @@ namespace Welrotix.Erp.Core.Modules.Security.Services{
 
                         var reader = command.ExecuteReader();
                         while (reader.Read()) {
-                            connectionIds.Add(databaseId, Convert.ToInt32(reader["ID"]));
+                            employeeIds.Add(databaseId, Convert.ToInt32(reader["ID"]));
                             mobileAccess.Add(databaseId, (reader["MOBILEACCESS"] is DBNull ? false : Convert.ToInt32(reader["MOBILEACCESS"]) == 1));
                         }
 
@@ -46,7 +46,7 @@ namespace Welrotix.Erp.Core.Modules.Security.Services{
                 }
             }
 
-            if (!connectionIds.Any()) {
+            if (!employeeIds.Any()) {
                 return null;
             }
             if (toolCloudAccess) {
@@ -57,8 +57,8 @@ namespace Welrotix.Erp.Core.Modules.Security.Services{
 
             var identity = new ErpClaimsIdentity(userName.ToLower());
 
-            foreach (var connectionId in connectionIds) {
-                identity.SetEmployeeId(connectionId.Key, connectionId.Value);
+            foreach (var employeeId in employeeIds) {
+                identity.SetEmployeeId(employeeId.Key, employeeId.Value);
             }
 
             foreach (var access in mobileAccess) {
