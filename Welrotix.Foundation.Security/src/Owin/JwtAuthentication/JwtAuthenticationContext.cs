@@ -13,10 +13,7 @@ namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
         {
             if (context.Request.Headers.ContainsKey("x-databaseid"))
             {
-                var value = context.Request.Headers.GetValues("x-databaseid").FirstOrDefault();
-                var databaseId = Convert.ToInt32(value);
-
-                RequestedDatabaseId = databaseId;
+                RequestedDatabaseId = Convert.ToInt32(context.Request.Headers.GetValues("x-databaseid").FirstOrDefault());
             }
             else
             {

@@ -42,7 +42,6 @@ namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
 
             var jwtService = new JwtTokenService(this.Options.IssuerName, this.Options.Audience, this.Options.SigningKey);
             var identity = jwtService.DeserializeToken(token);
-            AuthenticationTicket ticket;
 
             if (this.Options.OnIdentityValidated != null)
             {
@@ -55,9 +54,7 @@ namespace Welrotix.Foundation.Security.Owin.JwtAuthentication
                 }
             }
 
-            ticket = new AuthenticationTicket(identity, new AuthenticationProperties());
-
-            return Task.FromResult(ticket);
+            return Task.FromResult(new AuthenticationTicket(identity, new AuthenticationProperties()));
         }
     }
 }
