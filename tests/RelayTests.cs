@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -69,6 +70,12 @@ namespace Welrotix.Tests
             start.EnvironmentVariables["RELAY_REFRESH_TOKEN"] = refreshToken;
             start.EnvironmentVariables["RELAY_AUTH_PARAMETER"] = SecurityConstants.AuthParameterName;
             start.EnvironmentVariables["RELAY_RESPONSE_TIMEOUT"] = "5000";
+
+            // The socket library keeps the connection of a refused poll (it leaves the WebException's response
+            // open); at the default of two connections per host, two polls refused by a relay that ended their
+            // session would leave every later relay of this process unreachable.
+            ServicePointManager.DefaultConnectionLimit = int.MaxValue;
+            ServicePointManager.FindServicePoint(new Uri(RuntimeConstants.ToolCloudRelayServerRequestUrl)).ConnectionLimit = int.MaxValue;
 
             var process = Process.Start(start);
             Assert.True(process.StandardOutput.ReadLine() != null, "relay stand-in did not start");
@@ -215,6 +222,8 @@ namespace Welrotix.Tests
 
             Assert.True(waitFor(() => !RelayDispatcher.IsConnected));
             Assert.True(waitFor(() => !service.GetConnectionStatus().HasCredentials));
+            // The dispatcher's own Disconnect has ended, so the one in Dispose does not run beside it.
+            Assert.True(waitFor(() => typeof(RelayDispatcher).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null));
         }
 
         [Fact]
