@@ -64,7 +64,8 @@ namespace Welrotix.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
-            start.EnvironmentVariables["RELAY_PORT"] = new Uri(RuntimeConstants.ToolCloudRelayServerRequestUrl).Port.ToString();
+            var relayUri = new Uri(RuntimeConstants.ToolCloudRelayServerRequestUrl);
+            start.EnvironmentVariables["RELAY_PORT"] = relayUri.Port.ToString();
             start.EnvironmentVariables["RELAY_CLIENT_ID"] = windowsClient.Id;
             start.EnvironmentVariables["RELAY_CLIENT_SECRET"] = windowsClient.Secret;
             start.EnvironmentVariables["RELAY_REFRESH_TOKEN"] = refreshToken;
@@ -75,7 +76,7 @@ namespace Welrotix.Tests
             // open); at the default of two connections per host, two polls refused by a relay that ended their
             // session would leave every later relay of this process unreachable.
             ServicePointManager.DefaultConnectionLimit = int.MaxValue;
-            ServicePointManager.FindServicePoint(new Uri(RuntimeConstants.ToolCloudRelayServerRequestUrl)).ConnectionLimit = int.MaxValue;
+            ServicePointManager.FindServicePoint(relayUri).ConnectionLimit = int.MaxValue;
 
             var process = Process.Start(start);
             Assert.True(process.StandardOutput.ReadLine() != null, "relay stand-in did not start");
